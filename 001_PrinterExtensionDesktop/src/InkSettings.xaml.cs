@@ -12,7 +12,6 @@ using System.Windows.Interop;
 using System.Windows.Input.Manipulations;
 using Monotype.PrinterExtension;
 using Monotype.PrinterExtension.Helpers;
-using Monotype.PrinterExtension.Properties;
 using Monotype.PrinterExtension.Types;
 using System.Globalization;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using XpsDocument = System.Windows.Xps.Packaging.XpsDocument;
-using zallaRel;
 using System.Globalization;
 using System.Windows.Markup;
 
