@@ -7,7 +7,11 @@ for project in \
     002_SdaMinClient/src/SdaMinClient.csproj \
     002_SdaMinClient/stubs/System.Management/System.Management.csproj \
     002_SdaMinClient/stubs/SdaServer/SdaServer.csproj \
-    002_SdaMinClient/tests/SdaMinClient.Tests/SdaMinClient.Tests.csproj; do
+    002_SdaMinClient/tests/SdaMinClient.Tests/SdaMinClient.Tests.csproj \
+    001_PrinterExtensionDesktop/stubs/Monotype.PrinterExtension/Monotype.PrinterExtension.csproj \
+    001_PrinterExtensionDesktop/src/PrinterExtensionDesktop.csproj \
+    001_PrinterExtensionDesktop/example/PrintPreferencesExample.csproj \
+    001_PrinterExtensionDesktop/tests/PrinterExtensionDesktop.Tests/PrinterExtensionDesktop.Tests.csproj; do
   dotnet build "$project"
 done
 
@@ -17,3 +21,4 @@ for dir in 002_SdaMinClient/src/bin/Debug/net48 002_SdaMinClient/tests/SdaMinCli
 done
 
 dotnet test 002_SdaMinClient/tests/SdaMinClient.Tests/SdaMinClient.Tests.csproj --no-build
+dotnet test 001_PrinterExtensionDesktop/tests/PrinterExtensionDesktop.Tests/PrinterExtensionDesktop.Tests.csproj --no-build

@@ -141,7 +141,7 @@ namespace PrinterExtensionDesktop {
                                               listArrays);
 
             IPrinterPropertyBag ppb = PrinterQueue.GetProperties();
-            var p = PrinterQueue.Name;
+            p = PrinterQueue.Name;
             p = p.Replace(@"\", "_");
             p = p.Replace(@"/", "_");
             p = p.Replace(@",", "_");
