@@ -708,7 +708,7 @@ namespace PrinterExtensionDesktop {
             bool booklet = binding != null && binding.Name.IndexOf("Booklet", StringComparison.OrdinalIgnoreCase) >= 0;
             foreach (var page in bookletGrid.Children.OfType<Grid>()) {
                 if (Grid.GetColumn(page) == 1) page.Visibility = booklet ? Visibility.Visible : Visibility.Collapsed;
-                page.Height = page.ActualWidth * PageAspect();
+                if (page.ActualWidth > 0) page.Height = page.ActualWidth * PageAspect();
             }
         }
 
