@@ -63,7 +63,7 @@ namespace PrinterExtensionDesktop.Tests
                 .Select(match => match.Groups[1].Value)
                 .Distinct();
 
-            Assert.Empty(keys.Where(key => GPDStrings.LoadString(false, key) == key));
+            Assert.Equal(new string[0], keys.Where(key => GPDStrings.LoadString(false, key) == key).ToArray());
         }
     }
 }
