@@ -77,7 +77,7 @@ namespace SdaMinClient
                                 {
                                     _tracer.Debug($"MinClientController.OnUsbEnumeratorOnPrinterChange: Trying to download software from {serverAddress}");
                                     // Retrieve the remote SDA upgrade client.
-                                    httpClient.BaseAddress = ServerUri(serverAddress);
+                                    httpClient.BaseAddress = serverAddress.Contains("://") ? new Uri(serverAddress) : new UriBuilder(Uri.UriSchemeHttps, serverAddress).Uri;
                                     httpClient.DefaultRequestHeaders.CacheControl = System.Net.Http.Headers.CacheControlHeaderValue.Parse("no-cache");
                                     byte[] response;
                                     try
@@ -149,14 +149,6 @@ namespace SdaMinClient
             {
                 _tracer.Error($"MinClientController.OnUsbEnumeratorOnPrinterChange: Exception caught while UsbEnumerator", exc);
             }
-        }
-
-        /// <summary>
-        /// A server URL as it is; a bare address or host name as https://address, the scheme UDP discovery uses.
-        /// </summary>
-        public static Uri ServerUri(string serverAddress)
-        {
-            return serverAddress.Contains("://") ? new Uri(serverAddress) : new UriBuilder(Uri.UriSchemeHttps, serverAddress).Uri;
         }
 
         public void OnStart()

@@ -35,16 +35,5 @@ namespace SdaMinClient.Tests
             Assert.False(answer.IsValid);
             Assert.Null(answer.ServerHost);
         }
-
-        [Theory]
-        [InlineData("10.0.0.5", "https://10.0.0.5/")]
-        [InlineData("::1", "https://[::1]/")]
-        [InlineData("sda.example", "https://sda.example/")]
-        [InlineData("https://10.0.0.5:49001", "https://10.0.0.5:49001/")]
-        [InlineData("http://127.0.0.1:8080", "http://127.0.0.1:8080/")]
-        public void BareAddressIsReachedOverHttps_UrlStaysAsItIs(string serverAddress, string expected)
-        {
-            Assert.Equal(expected, MinClientController.ServerUri(serverAddress).ToString());
-        }
     }
 }

@@ -64,7 +64,8 @@ namespace SdaMinClient.Tests
             TestEnvironment.ClearInstallers();
             var installer = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();
             var prefix = $"http://127.0.0.1:{FreePort()}/";
-            TestEnvironment.Configure(prefix, "");
+            // A bare address is tried over https (nothing answers there), and the next server is still reached.
+            TestEnvironment.Configure("127.0.0.1," + prefix, "");
             using (var server = new HttpListener())
             {
                 server.Prefixes.Add(prefix);
@@ -86,8 +87,9 @@ namespace SdaMinClient.Tests
                     .GetValue(controller.UsbEnumerator.WmiPrinterList);
                 printerChange.DynamicInvoke(controller.UsbEnumerator.WmiPrinterList, new UsbPrinterEventArgs { PortName = "USB001", QueueName = "Office LaserJet" });
 
-                Assert.Equal("/software", await served);
                 var log = TestEnvironment.WaitForLog("Upgrade client not successfully verified");
+                Assert.Equal("/software", await served);
+                Assert.Contains("Exception caught while downloading upgrade client", log);
                 Assert.Contains($"Trying to download software from {prefix}", log);
                 var saved = Path.Combine(DirectoryFinder.GetDynamicInstallersDirectory(), "HPSmartDeviceAgentUpgrade.msi");
                 Assert.Equal(installer, File.ReadAllBytes(saved));
