@@ -295,7 +295,7 @@ namespace PrinterExtensionDesktop {
 
         private void btnSettingsSaveAs_Click(object sender, RoutedEventArgs e) {
             string name = edShortcutName.Text.Trim();
-            if (name == "" || !IsUserAdministrator) {
+            if (name == "") {
                 edShortcutName.Focus();
                 return;
             }
