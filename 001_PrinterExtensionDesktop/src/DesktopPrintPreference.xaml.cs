@@ -923,6 +923,10 @@ namespace PrinterExtensionDesktop {
                 SetParameter(ticket, "JobStoragePIN", edPIN.Password);
                 SetParameter(ticket, "JobStoragePassword", passwordVault.ToString());
             }
+            CommitTicket(ticket);
+        }
+
+        private void CommitTicket(XElement ticket) {
             using (var stream = new MemoryStream()) {
                 ticket.Save(stream);
                 stream.Position = 0;
@@ -960,13 +964,7 @@ namespace PrinterExtensionDesktop {
         /// ticket goes back to what the host passed in.
         /// </summary>
         protected override void OnClosed(EventArgs e) {
-            if (DialogResult != true && xlTicket != null) {
-                using (var stream = new MemoryStream()) {
-                    xlTicket.Save(stream);
-                    stream.Position = 0;
-                    displayedPrintTicket.CommitStream(stream);
-                }
-            }
+            if (DialogResult != true && xlTicket != null) CommitTicket(xlTicket);
             base.OnClosed(e);
         }
         #endregion
