@@ -410,8 +410,7 @@ namespace PrinterExtensionDesktop {
         /// into the ticket at once; Cancel puts the ticket back.
         /// </summary>
         private void cboColorCorrection_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-            PrintSchemaFeatureHelper featureHelper =
-                PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "DocumentColorCorrection");
+            PrintSchemaFeatureHelper featureHelper = Feature("DocumentColorCorrection");
             if (featureHelper != null && cboColorSettings.SelectedItem != null)
                 featureHelper.SelectedOption = (IPrintSchemaOption)cboColorSettings.SelectedItem;
             enable_disable_TintTesting();
@@ -577,8 +576,7 @@ namespace PrinterExtensionDesktop {
         /// label and combo when the capabilities do not offer it.
         /// </summary>
         private PrintSchemaFeatureHelper InitFeatureCombo(string featureName, Label label, ComboBox combo) {
-            PrintSchemaFeatureHelper featureHelper =
-                PrintSchemaHelperSource.Features.Find(node => node.FeatureName == featureName);
+            PrintSchemaFeatureHelper featureHelper = Feature(featureName);
             if (featureHelper != null) {
                 label.Content = removeAmpersand(true, featureHelper.DisplayName);
                 combo.ItemsSource = featureHelper.Options;
@@ -618,8 +616,7 @@ namespace PrinterExtensionDesktop {
 
         /// <summary>Two-sided printing, from the ticket; the manual duplex link shows without a duplex unit.</summary>
         private void InitDuplex() {
-            PrintSchemaFeatureHelper featureHelper =
-                PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "JobDuplexAllDocumentsContiguously");
+            PrintSchemaFeatureHelper featureHelper = Feature("JobDuplexAllDocumentsContiguously");
             if (featureHelper == null) {
                 lblPrintOnBothSides.Visibility = cboPrintOnBothSides.Visibility = txtManualDuplex.Visibility = Visibility.Collapsed;
                 return;
@@ -741,7 +738,7 @@ namespace PrinterExtensionDesktop {
             lstSpecialPages.Items.Clear();
             for (int i = 0; i < SpecialPages.GetLength(0); i++) {
                 string featureName = SpecialPages[i, 0];
-                if (PrintSchemaHelperSource.Features.Find(node => node.FeatureName == featureName) != null)
+                if (Feature(featureName) != null)
                     lstSpecialPages.Items.Add(new customComboItem(featureName, GPDStrings.LoadString(false, SpecialPages[i, 1])));
             }
             if (lstSpecialPages.Items.Count == 0)
@@ -752,10 +749,15 @@ namespace PrinterExtensionDesktop {
 
         /// <summary>The qualified option a special page feature's sub-feature selects in the ticket, or "".</summary>
         private string SubFeatureOption(string featureName, string subFeatureName) {
-            XElement feature = xlTicket.Elements(psf + "Feature").FirstOrDefault(node => node.Attribute("name").Value == getQName(featureName, mti));
+            XElement feature = TicketFeature(xlTicket, featureName);
             XElement subFeature = feature?.Elements(psf + "Feature").FirstOrDefault(node => node.Attribute("name").Value == getQName(subFeatureName, mti));
             XElement option = subFeature?.Element(psf + "Option");
             return option == null ? "" : option.Attribute("name").Value;
+        }
+
+        /// <summary>A driver (ns0000) feature of a ticket, or null.</summary>
+        private XElement TicketFeature(XElement ticket, string featureName) {
+            return ticket.Elements(psf + "Feature").FirstOrDefault(node => node.Attribute("name").Value == getQName(featureName, mti));
         }
 
         private void InitSpecialPageVariables() {
@@ -935,7 +937,7 @@ namespace PrinterExtensionDesktop {
         }
 
         private void SetSubFeatureOption(XElement ticket, string featureName, string subFeatureName, string option) {
-            XElement feature = ticket.Elements(psf + "Feature").FirstOrDefault(node => node.Attribute("name").Value == getQName(featureName, mti));
+            XElement feature = TicketFeature(ticket, featureName);
             if (feature == null || option == "") return;
             XElement subFeature = feature.Elements(psf + "Feature").FirstOrDefault(node => node.Attribute("name").Value == getQName(subFeatureName, mti));
             if (subFeature == null) {
