@@ -35,8 +35,10 @@ namespace PrinterExtensionDesktop {
         public PrintSchemaHelper PrintSchemaHelperSource;
         private PrintSchemaFeatureHelper PageMediaSizeFeature;
 
-        // The ticket as the host passed it in, and the capabilities.
+        // The ticket as the host passed it in, with the page lists the special pages' dialogs gave,
+        // and the capabilities; hostTicket is the ticket as the host passed it in, for Cancel.
         public XElement xlTicket;
+        private XElement hostTicket;
         public XElement xlCaps;
         public XNamespace psf;
         public XNamespace psk;
@@ -383,8 +385,8 @@ namespace PrinterExtensionDesktop {
 
         private void cboPrintInGrayscale_SelectionChanged(object sender, SelectionChangedEventArgs e) {
             cboSCPrintInGrayscale.SelectedIndex = cboPrintInGrayscale.SelectedIndex;
-            // The colour choices apply only when printing in colour.
-            groupColorThemes.IsEnabled = cboColorSettings.IsEnabled = btnColorSmartSettings.IsEnabled = IsColorOutput();
+            // The colour themes apply only when printing in colour.
+            groupColorThemes.IsEnabled = IsColorOutput();
             enable_disable_TintTesting();
         }
 
@@ -775,8 +777,9 @@ namespace PrinterExtensionDesktop {
             FrontCoverMediaSize = SubFeatureOption("DocumentCoverFront", "MediaSize");
         }
 
-        /// <summary>The page lists of the special pages, from the ticket's parameters.</summary>
+        /// <summary>The page lists of the special pages, from the ticket's parameters; the host's ticket is kept for Cancel.</summary>
         private void LoadJobVars() {
+            hostTicket = new XElement(xlTicket);
             InsertEmptyPagesList = TicketParameter("DocumentExceptionPages1");
             InsertPrintPagesList = TicketParameter("DocumentExceptionPages2");
         }
@@ -797,7 +800,11 @@ namespace PrinterExtensionDesktop {
             else
                 dialog = new InsertPrint();
             dialog.Owner = this;
-            if (dialog.ShowDialog() == true) SettingChanged();
+            if (dialog.ShowDialog() != true) return;
+            // The dialogs read their page lists back from xlTicket.
+            SetParameter(xlTicket, "DocumentExceptionPages1", InsertEmptyPagesList);
+            SetParameter(xlTicket, "DocumentExceptionPages2", InsertPrintPagesList);
+            SettingChanged();
         }
         #endregion
 
@@ -966,7 +973,7 @@ namespace PrinterExtensionDesktop {
         /// ticket goes back to what the host passed in.
         /// </summary>
         protected override void OnClosed(EventArgs e) {
-            if (DialogResult != true && xlTicket != null) CommitTicket(xlTicket);
+            if (DialogResult != true && hostTicket != null) CommitTicket(hostTicket);
             base.OnClosed(e);
         }
         #endregion
