@@ -12,7 +12,7 @@ namespace SdaMinClient
     {
         private static readonly Tracer Logger = new Tracer("SdaSoftwareLoader");
 
-        public bool LogInstallations { get; set; }
+        public bool LogInstallations { get; set; } = true;
 
         public string FileExtension { get; set; } = "*.msi";
 
@@ -124,7 +124,6 @@ namespace SdaMinClient
                     return false;
                 }
 
-                LogInstallations = true;
                 string args = $"/i \"{fileName}\"" + (LogInstallations ? " /L* install.log" : string.Empty);
 
                 Logger.Debug($"SdaSoftwareLoader.InstallFile: Args: {args}");
@@ -137,8 +136,10 @@ namespace SdaMinClient
                 using (var process = new Process { StartInfo = exe })
                 {
                     process.Start();
-                    process.WaitForExit(30000);
-                    Logger.Debug($"SdaSoftwareLoader.InstallFile: Exit code {process.ExitCode}");
+                    if (process.WaitForExit(30000))
+                    {
+                        Logger.Debug($"SdaSoftwareLoader.InstallFile: Exit code {process.ExitCode}");
+                    }
                 }
 
                 return true;
@@ -168,8 +169,10 @@ namespace SdaMinClient
                 exe.Arguments = $"/x \"{productCode}\" /qn";
                 exe.CreateNoWindow = true;
 
-                var process = Process.Start(exe);
-                process?.WaitForExit(30000);
+                using (var process = Process.Start(exe))
+                {
+                    process?.WaitForExit(30000);
+                }
             }
             catch (Exception e)
             {

@@ -151,8 +151,9 @@ namespace SdaMinClient
                     return true;
                 }
             }
-            catch (Exception)
+            catch (Exception exc)
             {
+                Logger.Error($"ServerDiscovery.UdpDiscoverServer: Exception caught while probing for servers", exc);
             }
 
             Logger.Debug($"ServerDiscovery.UdpDiscoverServer: Udp Discovery found no servers");

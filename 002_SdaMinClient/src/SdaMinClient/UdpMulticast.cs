@@ -134,13 +134,16 @@ namespace SdaMinClient
                         // We have to be persistent - the windows networking can be slow in some cases
                         var endTime = DateTime.Now.AddMilliseconds(duration);
                         var responses = new List<UdpReceiveResult>();
+                        // A receive still pending when the delay wins is awaited again, so no answer is lost.
+                        Task<UdpReceiveResult> receiveTask = null;
                         while (!cancellationToken.IsCancellationRequested && endTime > System.DateTime.Now)
                         {
-                            var receiveTask = client.ReceiveAsync();
+                            receiveTask = receiveTask ?? client.ReceiveAsync();
                             if (await Task.WhenAny(receiveTask, Task.Delay(2000, cancellationToken)).ConfigureAwait(true) == receiveTask)
                             {
                                 var udpResult = receiveTask.GetAwaiter().GetResult();
                                 responses.Add(udpResult);
+                                receiveTask = null;
                             }
                         }
 
@@ -151,7 +154,7 @@ namespace SdaMinClient
                             if (serverResponse.IsValid && IsServerAddress(serverResponse.ServerHost, serverResponse.ServerPort))
                             {
                                 Logger.Debug($"UdpMulticast.ProbeForServersAsync: Valid Server found {serverResponse.ServerHost}.{serverResponse.ServerPort}/{serverResponse.ServerType}");
-                                servers.Items.Add($"https://{serverResponse.ServerHost}:{serverResponse.ServerPort}");
+                                servers.Items.Add(new UriBuilder(Uri.UriSchemeHttps, serverResponse.ServerHost, int.Parse(serverResponse.ServerPort, CultureInfo.InvariantCulture)).Uri.GetLeftPart(UriPartial.Authority));
                             }
                         }
 

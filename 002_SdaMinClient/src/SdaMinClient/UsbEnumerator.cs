@@ -90,7 +90,15 @@ namespace SdaMinClient
             {
                 while (!token.IsCancellationRequested)
                 {
-                    WmiPrinterList.EnumeratePrinters();
+                    try
+                    {
+                        WmiPrinterList.EnumeratePrinters();
+                    }
+                    catch (Exception e)
+                    {
+                        // A failed pass is logged; the next one runs after the delay.
+                        Logger.Error("UsbEnumerator.StartNow: Exception caught while enumerating printers", e);
+                    }
 
                     var delayTask = Task.Delay(PrinterEnumDelay, token);
                     try
@@ -113,7 +121,14 @@ namespace SdaMinClient
         public void StopNow()
         {
             CancellationTokenSource.Cancel();
-            Task.Wait();
+            try
+            {
+                Task.Wait();
+            }
+            catch (AggregateException) when (Task.IsCanceled)
+            {
+                // Stopped before the task began to run.
+            }
         }
     }
 }

@@ -36,8 +36,9 @@ namespace SdaMinClient
             var scope = new ManagementScope("root\\default");
             scope.Connect();
             using (var searcher = new ManagementObjectSearcher("Select * from win32_printer"))
+            using (var printers = searcher.Get())
             {
-                foreach (var printerInfo in searcher.Get())
+                foreach (var printerInfo in printers)
                 {
                     if (CancellationTokenSource != null)
                     {

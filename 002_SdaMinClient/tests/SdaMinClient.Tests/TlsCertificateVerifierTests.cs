@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Net.Security;
@@ -14,11 +15,12 @@ namespace SdaMinClient.Tests
             return new X509Certificate2(Path.Combine(Path.GetDirectoryName(typeof(TlsCertificateVerifierTests).Assembly.Location), "Data", name));
         }
 
-        private static X509Chain ServerChain()
+        private static X509Chain ServerChain(DateTime? at = null)
         {
             var chain = new X509Chain();
             chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
             chain.ChainPolicy.ExtraStore.Add(Load("TestChainCA.cer"));
+            chain.ChainPolicy.VerificationTime = at ?? DateTime.Now;
             chain.Build(Load("TestServer.cer"));
             return chain;
         }
@@ -31,6 +33,20 @@ namespace SdaMinClient.Tests
 
             Assert.Equal(2, chain.ChainElements.Count);
             Assert.True(verifier.ServerCertificateValidationCallback(this, chain.ChainElements[0].Certificate, chain, SslPolicyErrors.None));
+            // The publishing authorities are not the machine's roots: that chain error is this verifier's to decide.
+            Assert.True(verifier.ServerCertificateValidationCallback(this, chain.ChainElements[0].Certificate, chain, SslPolicyErrors.RemoteCertificateChainErrors));
+        }
+
+        [Fact]
+        public void TrustedChainForAnotherHostOrExpiredFails()
+        {
+            var verifier = new TlsCertificateVerifier { Certificates = new Collection<X509Certificate> { Load("TestChainCA.cer") } };
+            var chain = ServerChain();
+            var expired = ServerChain(Load("TestServer.cer").NotAfter.AddDays(1));
+
+            Assert.False(verifier.ServerCertificateValidationCallback(this, chain.ChainElements[0].Certificate, chain,
+                SslPolicyErrors.RemoteCertificateNameMismatch | SslPolicyErrors.RemoteCertificateChainErrors));
+            Assert.False(verifier.ServerCertificateValidationCallback(this, expired.ChainElements[0].Certificate, expired, SslPolicyErrors.RemoteCertificateChainErrors));
         }
 
         [Fact]

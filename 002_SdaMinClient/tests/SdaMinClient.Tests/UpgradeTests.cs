@@ -24,9 +24,15 @@ namespace SdaMinClient.Tests
 
             public int Enumerations { get; private set; }
 
+            public bool FirstPassFails { get; set; }
+
             public void EnumeratePrinters()
             {
                 Enumerations++;
+                if (FirstPassFails && Enumerations == 1)
+                {
+                    throw new InvalidOperationException("WMI is not answering");
+                }
                 PrinterChange(this, new UsbPrinterEventArgs { PortName = "USB001", QueueName = "Office LaserJet" });
             }
         }
@@ -56,6 +62,21 @@ namespace SdaMinClient.Tests
             var enumerations = printers.Enumerations;
             Thread.Sleep(200);
             Assert.Equal(enumerations, printers.Enumerations);
+        }
+
+        [Fact]
+        public void EnumeratorGoesOnAfterAFailedPass()
+        {
+            var printers = new OneUsbPrinter { FirstPassFails = true };
+            var enumerator = new UsbEnumerator(printers) { PrinterEnumDelay = 50 };
+            var seen = new ManualResetEventSlim();
+            enumerator.PrinterChange += (sender, args) => seen.Set();
+
+            enumerator.StartNow(new CancellationTokenSource());
+
+            Assert.True(seen.Wait(5000));
+            Assert.True(printers.Enumerations >= 2);
+            enumerator.StopNow();
         }
 
         [Fact]

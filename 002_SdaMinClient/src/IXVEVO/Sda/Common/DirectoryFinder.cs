@@ -79,8 +79,7 @@ namespace IXVEVO.Sda.Common
             try
             {
                 appDataDirectory = Path.Combine(AppDataPath2, DataDirectoryName, ApplicationName);
-                var testFile = File.ReadAllText(Path.Combine(appDataDirectory, LogFilename));
-                if (testFile.Equals(LogFilename, StringComparison.InvariantCultureIgnoreCase))
+                if (File.Exists(Path.Combine(appDataDirectory, LogFilename)))
                 {
                     return appDataDirectory;
                 }
@@ -92,8 +91,7 @@ namespace IXVEVO.Sda.Common
             try
             {
                 appDataDirectory = Path.Combine(AppDataPath1, DataDirectoryName, ApplicationName);
-                var testFile = File.ReadAllText(Path.Combine(appDataDirectory, LogFilename));
-                if (testFile.Equals(LogFilename, StringComparison.InvariantCultureIgnoreCase))
+                if (File.Exists(Path.Combine(appDataDirectory, LogFilename)))
                 {
                     return appDataDirectory;
                 }

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
@@ -36,7 +37,10 @@ namespace IXVEVO.Sda.Common
         public bool ServerCertificateValidationCallback(object sender, X509Certificate certificate, X509Chain chain,
             SslPolicyErrors sslPolicyErrors)
         {
-            if (chain == null || chain.ChainElements.Count < 2)
+            // Only the chain's trust is decided here; a wrong host name or an expired certificate fails.
+            if (chain == null || chain.ChainElements.Count < 2
+                || (sslPolicyErrors & ~SslPolicyErrors.RemoteCertificateChainErrors) != SslPolicyErrors.None
+                || chain.ChainStatus.Any(status => (status.Status & X509ChainStatusFlags.NotTimeValid) != 0))
             {
                 return false;
             }
