@@ -121,13 +121,14 @@ namespace PrinterExtensionDesktop
                     {
                         var element = option;
                         var optionProp = element.Element(_owner.psf + "Property");
+                        if (null == optionProp) continue;
 
                         if (bFillCombos && null != optionProp)
                             cboBackCoverMediaType.Items.Add(new DesktopPrintPreference.customComboItem(
                                 element.Attribute("name").Value, optionProp.Value));
 
                         // The saved media type is reselected by matching the option name. Index
-                        // counts every option, even those not added to the combo.
+                        // counts only the options added to the combo.
                         if (_backCoverMediaType == element.Attribute("name").Value) cboBackCoverMediaType.SelectedIndex = index;
                         index++;
                     }
@@ -140,8 +141,8 @@ namespace PrinterExtensionDesktop
                 }
 
                 var tempList1 = features.Find(node =>
-                    node.Attribute("name").Value == _owner.getQName("InputBin", _owner.mti)).Elements(_owner.psf + "Option");
-                var inputBins = tempList1 != null ? tempList1.ToList() : default(List<XElement>);
+                    node.Attribute("name").Value == _owner.getQName("InputBin", _owner.mti))?.Elements(_owner.psf + "Option");
+                var inputBins = tempList1 != null ? tempList1.ToList() : new List<XElement>();
                 // Bin constraints come from the JobInputBin feature. Options[index1] is read by
                 // position, so it must list bins in the same order as the capability options.
                 var cboBackCoverSource = _owner.PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "JobInputBin");
@@ -184,10 +185,11 @@ namespace PrinterExtensionDesktop
                                 comboItem.IsEnabled = false;
                                 comboItem.Visibility = Visibility.Collapsed;
                                 cboBackCoverInputBin.Items.Add(comboItem);
-                                // After AutoSelect is added, the default becomes the item count.
-                                // For example, if AutoSelect is the third item, the default is
-                                // index 3.
-                                defaultIndex = cboBackCoverInputBin.Items.Count;
+                                // After AutoSelect is added, the default becomes the item count,
+                                // unless the saved bin came before it. For example, if AutoSelect
+                                // is the third item, the default is index 3.
+                                if (!inputBins.Take(index1).Any(bin => bin.Attribute("name").Value == _backCoverInputBin))
+                                    defaultIndex = cboBackCoverInputBin.Items.Count;
                                 index1++;
                                 continue;
                             }
@@ -202,8 +204,8 @@ namespace PrinterExtensionDesktop
                         cboBackCoverInputBin.Items.Add(comboItem);
                     }
 
-                    // The saved bin wins over the AutoSelect default, but only if it comes after
-                    // AutoSelect in the list. The AutoSelect branch skips this check.
+                    // The saved bin wins over the AutoSelect default, wherever it is in the list.
+                    // The AutoSelect branch skips this check.
                     if (element1.Attribute("name").Value == _backCoverInputBin) defaultIndex = index1;
 
                     index1++;

@@ -102,9 +102,10 @@ namespace PrinterExtensionDesktop
                         string sIN = GPDStrings.LoadString(false, "IDS_INCHES");
                         // 25400 stored units make one inch. The value is truncated, not rounded,
                         // to two decimals, so 215900 shows as "8.50" and 279399 shows as "10.99".
+                        // Rounding to six places first keeps 210566 at "8.29" despite float error.
                         iwVal = double.Parse(csedata.currentRecord.Attribute("width").Value) / 25400.0;
                         iHVal = double.Parse(csedata.currentRecord.Attribute("height").Value) / 25400.0;
-                        sizeString = " (" + string.Format("{0:0.00}", Math.Truncate(iwVal * 100.0) / 100.0) + " x " + string.Format("{0:0.00}", Math.Truncate(iHVal * 100.0) / 100.0) + " " + sIN + ")";
+                        sizeString = " (" + string.Format("{0:0.00}", Math.Truncate(Math.Round(iwVal * 100.0, 6)) / 100.0) + " x " + string.Format("{0:0.00}", Math.Truncate(Math.Round(iHVal * 100.0, 6)) / 100.0) + " " + sIN + ")";
                     }
                     // Only the display text is replaced here. The XML record itself is expected to
                     // have been changed in place by the edit dialog.
@@ -144,7 +145,7 @@ namespace PrinterExtensionDesktop
                     string sIN = GPDStrings.LoadString(false, "IDS_INCHES");
                     iwVal = double.Parse(csedata.currentRecord.Attribute("width").Value) / 25400.0;
                     iHVal = double.Parse(csedata.currentRecord.Attribute("height").Value) / 25400.0;
-                    sizeString = " (" + string.Format("{0:0.00}", Math.Truncate(iwVal * 100.0) / 100.0) + " x " + string.Format("{0:0.00}", Math.Truncate(iHVal * 100.0) / 100.0) + " " + sIN + ")";
+                    sizeString = " (" + string.Format("{0:0.00}", Math.Truncate(Math.Round(iwVal * 100.0, 6)) / 100.0) + " x " + string.Format("{0:0.00}", Math.Truncate(Math.Round(iHVal * 100.0, 6)) / 100.0) + " " + sIN + ")";
                 }
                 // Items.Add returns the new row's index, so the new entry becomes selected. It is
                 // appended last, like the record added to the XML below, which keeps the two
@@ -193,7 +194,7 @@ namespace PrinterExtensionDesktop
                     string sIN = GPDStrings.LoadString(false, "IDS_INCHES");
                     iwVal = double.Parse(tempList[i].Attribute("width").Value) / 25400.0;
                     iHVal = double.Parse(tempList[i].Attribute("height").Value) / 25400.0;
-                    sizeString = " (" + string.Format("{0:0.00}", Math.Truncate(iwVal * 100.0) / 100.0) + " x " + string.Format("{0:0.00}", Math.Truncate(iHVal * 100.0) / 100.0) + " " + sIN + ")";
+                    sizeString = " (" + string.Format("{0:0.00}", Math.Truncate(Math.Round(iwVal * 100.0, 6)) / 100.0) + " x " + string.Format("{0:0.00}", Math.Truncate(Math.Round(iHVal * 100.0, 6)) / 100.0) + " " + sIN + ")";
                 }
         
                 this.listCustomSizes.Items.Add(paperName + sizeString);

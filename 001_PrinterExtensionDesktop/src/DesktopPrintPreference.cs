@@ -233,8 +233,8 @@ namespace PrinterExtensionDesktop {
                 } else {
                     // This fallback is used only when the ticket has no selected size, and the
                     // choice depends on IsMetrics.
-                    if (!IsMetrics()) strSelected = "NorthAmericaLetter";
-                    else strSelected = "ISOA4";
+                    if (!IsMetrics()) strSelected = getQName("NorthAmericaLetter", psk);
+                    else strSelected = getQName("ISOA4", psk);
                 }
                 cboPageMediaSize.Tag = GPDStrings.LoadString(false, "IDS_PAGE_SIZE_COL_HK");
                 cboPageMediaSize.Items.Clear();
@@ -302,8 +302,8 @@ namespace PrinterExtensionDesktop {
                             getQName(featureHelper.SelectedOption.Name,
                                      featureHelper.SelectedOption.XmlNamespace);
                 } else {
-                    if (!IsMetrics()) strSelected = "NorthAmericaLetter";
-                    else strSelected = "ISOA4";
+                    if (!IsMetrics()) strSelected = getQName("NorthAmericaLetter", psk);
+                    else strSelected = getQName("ISOA4", psk);
                 }
 
                 foreach (XElement node in xlPageMediaSizeOptions) {

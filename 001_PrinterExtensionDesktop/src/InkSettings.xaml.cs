@@ -57,14 +57,14 @@ namespace PrinterExtensionDesktop
             // apply Black Ink Spread, Dry Time and Ink Saturation
             PrintSchemaFeatureHelper BlackInkSpreadNode = owner.PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "DocumentBlackInkSpread");
             // The hidden combo boxes hold the chosen options, and the sliders only drive their
-            // SelectedIndex. A null selection is written as is.
-            if (BlackInkSpreadNode != null) BlackInkSpreadNode.SelectedOption = (IPrintSchemaOption)cboBlackInkSpread.SelectedItem;
+            // SelectedIndex. A combo left unfilled, so without a selection, changes nothing.
+            if (BlackInkSpreadNode != null && cboBlackInkSpread.SelectedItem != null) BlackInkSpreadNode.SelectedOption = (IPrintSchemaOption)cboBlackInkSpread.SelectedItem;
 
             PrintSchemaFeatureHelper DryTimeNode = owner.PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "DocumentInkDryTime");
-            if (DryTimeNode != null) DryTimeNode.SelectedOption = (IPrintSchemaOption)cboDryTime.SelectedItem;
+            if (DryTimeNode != null && cboDryTime.SelectedItem != null) DryTimeNode.SelectedOption = (IPrintSchemaOption)cboDryTime.SelectedItem;
 
             PrintSchemaFeatureHelper InkSaturationNode = owner.PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "DocumentInkSaturation");
-            if (InkSaturationNode != null) InkSaturationNode.SelectedOption = (IPrintSchemaOption)cboInkSaturation.SelectedItem;
+            if (InkSaturationNode != null && cboInkSaturation.SelectedItem != null) InkSaturationNode.SelectedOption = (IPrintSchemaOption)cboInkSaturation.SelectedItem;
 
             // Setting DialogResult on a window shown with ShowDialog already closes it, so Close
             // here runs on a window that is already closing.
@@ -146,9 +146,9 @@ namespace PrinterExtensionDesktop
 
         private void InkSettings_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Reset leaves this flag set and the Reset button disabled. The next close attempt,
-            // whether OK, Cancel or the title bar, is cancelled once, then the flag is cleared and
-            // the button is enabled again.
+            // Only a close raised while this flag names Reset is cancelled, once. Reset itself
+            // raises none and unlocks its button when done, so OK, Cancel and the title bar
+            // close the window at once.
             if (ButtonPressed == "btnInkSettingsReset")
             {
                 // Cancel closing the window and return to activity on the window. This happens when the button btnInkSettingsReset is 
@@ -215,9 +215,8 @@ namespace PrinterExtensionDesktop
             resetInkSettings("DocumentBlackInkSpread", cboBlackInkSpread);
             sliderBlackInkSpread.Value = cboBlackInkSpread.SelectedIndex;
 
-            // Set last, after all three features have been reset, so the Closing handler sees it
-            // only once the reset is complete.
-            ButtonPressed = "btnInkSettingsReset";
+            // Unlocked last, after all three features have been reset; nothing closes the window.
+            btnInkSettingsReset.IsEnabled = true;
         }
 
         private void sliderDryTime_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)

@@ -70,12 +70,13 @@ namespace PrinterExtensionDesktop
       }
       else
       {
-        // This reads the combo selection directly instead of InsertsInputBin, so it needs a
-        // selected ComboBoxItem.
-        owner.InsertsEmptyInputBin = (((ComboBoxItem)cboInsertEmptyInputBin.SelectedItem).Tag) as string;
-        // This needs at least one media type item. The cast assumes the items were built as
-        // customComboItem in InitInsertEmpty.
-        owner.InsertsEmptyMediaType = ((DesktopPrintPreference.customComboItem)cboInsertEmptyMediaType.Items[0]).name;
+        // This reads the combo selection directly; without a selected ComboBoxItem it keeps
+        // InsertsInputBin.
+        owner.InsertsEmptyInputBin = (cboInsertEmptyInputBin.SelectedItem as ComboBoxItem)?.Tag as string ?? InsertsInputBin;
+        // This takes the first media type item, or keeps InsertsMediaType when there is none. The
+        // cast assumes the items were built as customComboItem in InitInsertEmpty.
+        owner.InsertsEmptyMediaType = cboInsertEmptyMediaType.Items.Count > 0
+            ? ((DesktopPrintPreference.customComboItem)cboInsertEmptyMediaType.Items[0]).name : InsertsMediaType;
         owner.InsertsEmptyMediaSize = ns + ":UsePageMediaSize";
         owner.InsertsEmptyExceptionUsage = ns + ":SpecifiedPages";
         owner.InsertEmptyPagesList = "";
@@ -158,8 +159,8 @@ namespace PrinterExtensionDesktop
               cboInsertEmptyMediaType.Items.Add(new DesktopPrintPreference.customComboItem(xFeature.Attribute("name").Value, Display.Value));
           }// if
 
-          // j counts every capability option, including ones skipped for lacking a Property. The
-          // index only lines up with the combo when every option has one.
+          // j counts only the options added to the combo, so it lines up with the combo's items.
+          if (xFeature.Element(owner.psf + "Property") == null) continue;
           if (InsertsMediaType == xFeature.Attribute("name").Value)
             cboInsertEmptyMediaType.SelectedIndex = j;
           j++;
@@ -170,12 +171,12 @@ namespace PrinterExtensionDesktop
       }
       catch
       {
-        cboInsertEmptyMediaType.Visibility = System.Windows.Visibility.Collapsed;
+        lblInsertEmptyMediaType.Visibility = System.Windows.Visibility.Collapsed;
         cboInsertEmptyMediaType.Visibility = System.Windows.Visibility.Collapsed;
       }
 
       List<XElement> tmpOptions = xlOptions.Find(node => node.Attribute("name").Value
-              == owner.getQName("InputBin", owner.mti)).Elements(owner.psf + "Option").ToList();
+              == owner.getQName("InputBin", owner.mti))?.Elements(owner.psf + "Option").ToList() ?? new List<XElement>();
       int idxAutoSelect = 1;
 
       PrintSchemaFeatureHelper scaOption = owner.PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "JobInputBin");
@@ -210,9 +211,10 @@ namespace PrinterExtensionDesktop
             cbItem.Visibility = Visibility.Collapsed;
             cboInsertEmptyInputBin.Items.Add(cbItem);
             // Because Count is read after the add, the default points at the next bin added after
-            // AutoSelect, so the first real bin is preselected. A saved bin matched below
-            // overrides it.
-            idxAutoSelect = cboInsertEmptyInputBin.Items.Count;
+            // AutoSelect, so the first real bin is preselected. A saved bin, matched before or
+            // after AutoSelect, overrides it.
+            if (!tmpOptions.Take(i).Any(option => option.Attribute("name").Value == InsertsInputBin))
+              idxAutoSelect = cboInsertEmptyInputBin.Items.Count;
             i++;
             continue;
           }

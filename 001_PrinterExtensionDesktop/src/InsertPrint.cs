@@ -73,10 +73,11 @@ namespace PrinterExtensionDesktop
 			}
 			else
 			{
-				owner.InsertsPrintInputBin = (cboInsertPrintInputBin.SelectedItem as ComboBoxItem).Tag as String;
-				// Item 0 is the entry used as the default when nothing was chosen, so the combo
-				// must hold at least one item before OK is pressed.
-				owner.InsertsPrintMediaType = (cboInsertPrintMediaType.Items[0] as DesktopPrintPreference.customComboItem).name;
+				owner.InsertsPrintInputBin = (cboInsertPrintInputBin.SelectedItem as ComboBoxItem)?.Tag as String ?? this.InsertsInputBin;
+				// Item 0 is the entry used as the default when nothing was chosen; an empty combo
+				// keeps the dialog's media type.
+				owner.InsertsPrintMediaType = (cboInsertPrintMediaType.Items.Count > 0)
+					? (cboInsertPrintMediaType.Items[0] as DesktopPrintPreference.customComboItem).name : this.InsertsMediaType;
 				owner.InsertsPrintMediaSize = sNS + ":UsePageMediaSize";
 				owner.InsertsPrintExceptionUsage = sNS + ":SpecifiedPages";
 				owner.InsertPrintPagesList = "";
@@ -147,9 +148,9 @@ namespace PrinterExtensionDesktop
 							cboInsertPrintMediaType.Items.Add(new DesktopPrintPreference.customComboItem
 							(xMediaType.Attribute("name").Value, xDisplayName.Value));
 					}
-					// The index counts every option, including options skipped for lacking a
-					// display name, so it can drift from the combo position when an option is
-					// skipped.
+					// The index counts only the options added to the combo, so it matches the
+					// combo position.
+					if (xMediaType.Element(owner.psf + "Property") == null) continue;
 					if (InsertsMediaType == xMediaType.Attribute("name").Value)
 						cboInsertPrintMediaType.SelectedIndex = index;
 					index++;
@@ -166,7 +167,7 @@ namespace PrinterExtensionDesktop
 			}
 
 			List<System.Xml.Linq.XElement> xlInputBins = xlDocExceptOptFeats.Find
-				(node => (node.Attribute("name").Value == owner.getQName("InputBin", owner.mti))).Elements(owner.psf + "Option").ToList();
+				(node => (node.Attribute("name").Value == owner.getQName("InputBin", owner.mti)))?.Elements(owner.psf + "Option").ToList() ?? new List<XElement>();
 			// The bin selection defaults to index 1; the loop replaces it with the matching bin,
 			// or with the position just after the AutoSelect entry.
 			int valueIndex = 1; index = 0;
@@ -207,10 +208,11 @@ namespace PrinterExtensionDesktop
 							item.IsEnabled = false;
 							item.Visibility = Visibility.Collapsed;
 							cboInsertPrintInputBin.Items.Add(item);
-							// This gives the combo position just after AutoSelect. For example,
-							// AutoSelect added first makes the count 1, so the next bin becomes
-							// the default.
-							valueIndex = cboInsertPrintInputBin.Items.Count;
+							// This gives the combo position just after AutoSelect, unless the saved
+							// bin came before it. For example, AutoSelect added first makes the
+							// count 1, so the next bin becomes the default.
+							if (!xlInputBins.Take(index).Any(bin => bin.Attribute("name").Value == InsertsInputBin))
+								valueIndex = cboInsertPrintInputBin.Items.Count;
 							index++;
 							continue;	// We don't want to the AutoSelect to display.
 						}

@@ -69,11 +69,12 @@ namespace PrinterExtensionDesktop
 			}
 			else
 			{
+				// The icon is read first, so a missing text key does not lose the picture.
 				try
 				{
+					strIconSource = owner.DriverPropertyBag.GetString(key3);
 					strText = owner.DriverPropertyBag.GetString(key1);
 					strTextPart2 = owner.DriverPropertyBag.GetString(key2);
-					strIconSource = owner.DriverPropertyBag.GetString(key3);
 				}
 				catch
 				{
