@@ -123,7 +123,7 @@ namespace PrinterExtensionDesktop
                         var optionProp = element.Element(_owner.psf + "Property");
                         if (null == optionProp) continue;
 
-                        if (bFillCombos && null != optionProp)
+                        if (bFillCombos)
                             cboBackCoverMediaType.Items.Add(new DesktopPrintPreference.customComboItem(
                                 element.Attribute("name").Value, optionProp.Value));
 
