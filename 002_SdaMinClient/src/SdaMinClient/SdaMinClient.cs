@@ -21,13 +21,11 @@ namespace SdaMinClient
                 MinClientController.LoadCertificates();
 
             // Create the minimal client controller.
-            var minimalClient = new MinClientController(new SdaSoftwareLoader(new MsiVerifier()),
+            MinClientController = new MinClientController(new SdaSoftwareLoader(new MsiVerifier()),
                 new TlsCertificateVerifier { Certificates = certificates })
             {
                 ServiceBase = this
             };
-
-            MinClientController = minimalClient;
         }
 
         protected override void OnStart(string[] args)

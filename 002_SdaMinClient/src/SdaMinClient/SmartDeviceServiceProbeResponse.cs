@@ -46,25 +46,25 @@ namespace SdaMinClient
 
             foreach (var field in fields)
             {
-                var x = field.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
-                if (x.Length < 2)
+                var pair = field.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                if (pair.Length < 2)
                 {
                     continue;
                 }
 
-                if (x[0].Equals("ServerHost", StringComparison.OrdinalIgnoreCase))
+                if (pair[0].Equals("ServerHost", StringComparison.OrdinalIgnoreCase))
                 {
-                    ServerHost = x[1];
+                    ServerHost = pair[1];
                     IsValid = true;
                 }
-                else if (x[0].Equals("ServerPort", StringComparison.OrdinalIgnoreCase))
+                else if (pair[0].Equals("ServerPort", StringComparison.OrdinalIgnoreCase))
                 {
-                    ServerPort = x[1];
+                    ServerPort = pair[1];
                     IsValid = true;
                 }
-                else if (x[0].Equals("ServerType", StringComparison.OrdinalIgnoreCase))
+                else if (pair[0].Equals("ServerType", StringComparison.OrdinalIgnoreCase))
                 {
-                    ServerType = x[1];
+                    ServerType = pair[1];
                     IsValid = true;
                 }
             }

@@ -51,14 +51,14 @@ namespace IXVEVO.Sda.Common
         public static string AppDataDirectory { get; set; } = FindAppDataPath();
 
         /// <summary>
-        /// The application data path1
+        /// The system profile's application data path under System32
         /// </summary>
-        private const string AppDataPath1 = @"c:\Windows\System32\config\systemprofile\AppData\Roaming";
+        private const string System32AppDataPath = @"c:\Windows\System32\config\systemprofile\AppData\Roaming";
 
         /// <summary>
-        /// The application data path2
+        /// The system profile's application data path under SysWOW64
         /// </summary>
-        private const string AppDataPath2 = @"c:\Windows\SysWOW64\config\systemprofile\AppData\Roaming";
+        private const string SysWow64AppDataPath = @"c:\Windows\SysWOW64\config\systemprofile\AppData\Roaming";
 
         /// <summary>
         /// The log filename
@@ -78,7 +78,7 @@ namespace IXVEVO.Sda.Common
 
             try
             {
-                appDataDirectory = Path.Combine(AppDataPath2, DataDirectoryName, ApplicationName);
+                appDataDirectory = Path.Combine(SysWow64AppDataPath, DataDirectoryName, ApplicationName);
                 if (File.Exists(Path.Combine(appDataDirectory, LogFilename)))
                 {
                     return appDataDirectory;
@@ -90,7 +90,7 @@ namespace IXVEVO.Sda.Common
 
             try
             {
-                appDataDirectory = Path.Combine(AppDataPath1, DataDirectoryName, ApplicationName);
+                appDataDirectory = Path.Combine(System32AppDataPath, DataDirectoryName, ApplicationName);
                 if (File.Exists(Path.Combine(appDataDirectory, LogFilename)))
                 {
                     return appDataDirectory;

@@ -40,23 +40,23 @@ namespace IXVEVO.Sda.Common
         /// <returns><c>true</c> if the file is signed and the signature could be verified, otherwise <c>false</c>.</returns>
         public bool ValidateFile(string fileName)
         {
-            WinTrustFileInfo winTrustData = null;
+            WinTrustFileInfo fileInfo = null;
             WinTrustData trustData = null;
 
             try
             {
                 // Defines the file we want to check
-                winTrustData = new WinTrustFileInfo(fileName);
+                fileInfo = new WinTrustFileInfo(fileName);
 
                 // Organize the structures needed to call the WinVerifyTrust
-                trustData = new WinTrustData(fileName, winTrustData);
+                trustData = new WinTrustData(fileName, fileInfo);
 
                 // Define an action GUID that tells WinVerifyTrust what we want:
                 var policyGuid = new Guid(WintrustActionGenericVerifyV2);
 
                 var status = NativeMethods.WinVerifyTrust(InvalidHandleValue, policyGuid, trustData);
 
-                if ((uint)status == (uint)WinVerifyTrustResult.Success)
+                if (status == WinVerifyTrustResult.Success)
                 {
                     var certificate2 = new X509Certificate2(fileName);
                     var verify = certificate2.Verify();
@@ -66,7 +66,7 @@ namespace IXVEVO.Sda.Common
             }
             finally
             {
-                winTrustData?.Dispose();
+                fileInfo?.Dispose();
                 trustData?.Dispose();
             }
 
