@@ -40,9 +40,9 @@ namespace PrinterExtensionDesktop
         private void BtnBackCoverOk_Click(object sender, RoutedEventArgs e)
         {
             // Save owner settings then set owner combo to active settings (so it can save value regs).
-            var cboBackCoverSource = _owner.PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "DocumentCoverBack");
-            if (cboBackCoverSource != null)
-                cboBackCoverSource.SelectedOption = (IPrintSchemaOption) cboDocumentCoverBack.SelectedItem;
+            var backCoverFeature = _owner.PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "DocumentCoverBack");
+            if (backCoverFeature != null)
+                backCoverFeature.SelectedOption = (IPrintSchemaOption) cboDocumentCoverBack.SelectedItem;
 
             _owner.BackCoverInputBin = _backCoverInputBin;
             _owner.BackCoverMediaType = _backCoverMediaType;
@@ -113,23 +113,22 @@ namespace PrinterExtensionDesktop
                 // then hides the media type row instead of failing.
                 try
                 {
-                    var tempList = features.Find(node =>
+                    var mediaTypeOptions = features.Find(node =>
                         node.Attribute("name").Value == _owner.getQName("MediaType", _owner.mti)).Elements(_owner.psf + "Option");
-                    var tempFeatures = tempList != null ? tempList.ToList() : default(List<XElement>);
+                    var mediaTypes = mediaTypeOptions != null ? mediaTypeOptions.ToList() : default(List<XElement>);
                     int index = 0;
-                    foreach (XElement option in tempFeatures)
+                    foreach (XElement option in mediaTypes)
                     {
-                        var element = option;
-                        var optionProp = element.Element(_owner.psf + "Property");
+                        var optionProp = option.Element(_owner.psf + "Property");
                         if (null == optionProp) continue;
 
                         if (bFillCombos)
                             cboBackCoverMediaType.Items.Add(new DesktopPrintPreference.customComboItem(
-                                element.Attribute("name").Value, optionProp.Value));
+                                option.Attribute("name").Value, optionProp.Value));
 
                         // The saved media type is reselected by matching the option name. Index
                         // counts only the options added to the combo.
-                        if (_backCoverMediaType == element.Attribute("name").Value) cboBackCoverMediaType.SelectedIndex = index;
+                        if (_backCoverMediaType == option.Attribute("name").Value) cboBackCoverMediaType.SelectedIndex = index;
                         index++;
                     }
                     // An empty saved media type selects the first option.
@@ -140,30 +139,29 @@ namespace PrinterExtensionDesktop
                     lblBackCoverMediaType.Visibility = cboBackCoverMediaType.Visibility = Visibility.Collapsed;
                 }
 
-                var tempList1 = features.Find(node =>
+                var inputBinOptions = features.Find(node =>
                     node.Attribute("name").Value == _owner.getQName("InputBin", _owner.mti))?.Elements(_owner.psf + "Option");
-                var inputBins = tempList1 != null ? tempList1.ToList() : new List<XElement>();
-                // Bin constraints come from the JobInputBin feature. Options[index1] is read by
+                var inputBins = inputBinOptions != null ? inputBinOptions.ToList() : new List<XElement>();
+                // Bin constraints come from the JobInputBin feature. Options[binIndex] is read by
                 // position, so it must list bins in the same order as the capability options.
-                var cboBackCoverSource = _owner.PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "JobInputBin");
+                var inputBinFeature = _owner.PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "JobInputBin");
                 // A bin matching the saved value overrides this default. Otherwise the default is
                 // 1, or, if AutoSelect was listed, the count of items added so far.
                 var defaultIndex = 1;
-                var settingName = _owner.getQName(cboBackCoverSource.SelectedOption.Name, cboBackCoverSource.SelectedOption.XmlNamespace);
+                var settingName = _owner.getQName(inputBinFeature.SelectedOption.Name, inputBinFeature.SelectedOption.XmlNamespace);
 
-                var index1 = 0;
+                var binIndex = 0;
                 cboBackCoverInputBin.Items.Clear();
                 foreach (XElement option in inputBins)
                 {
-                    var element1 = option;
                     if (bFillCombos)
                     {
                         var comboItem = new ComboBoxItem();
-                        var constraint = cboBackCoverSource.Options[index1].Constrained;
+                        var constraint = inputBinFeature.Options[binIndex].Constrained;
 
-                        comboItem.Tag = element1.Attribute("name").Value;
+                        comboItem.Tag = option.Attribute("name").Value;
 
-                        var optionProp = element1.Element(_owner.psf + "Property");
+                        var optionProp = option.Element(_owner.psf + "Property");
                         if (null != optionProp)
                         {
                             comboItem.Content = optionProp.Value;
@@ -188,9 +186,9 @@ namespace PrinterExtensionDesktop
                                 // After AutoSelect is added, the default becomes the item count,
                                 // unless the saved bin came before it. For example, if AutoSelect
                                 // is the third item, the default is index 3.
-                                if (!inputBins.Take(index1).Any(bin => bin.Attribute("name").Value == _backCoverInputBin))
+                                if (!inputBins.Take(binIndex).Any(bin => bin.Attribute("name").Value == _backCoverInputBin))
                                     defaultIndex = cboBackCoverInputBin.Items.Count;
-                                index1++;
+                                binIndex++;
                                 continue;
                             }
                             else
@@ -206,9 +204,9 @@ namespace PrinterExtensionDesktop
 
                     // The saved bin wins over the AutoSelect default, wherever it is in the list.
                     // The AutoSelect branch skips this check.
-                    if (element1.Attribute("name").Value == _backCoverInputBin) defaultIndex = index1;
+                    if (option.Attribute("name").Value == _backCoverInputBin) defaultIndex = binIndex;
 
-                    index1++;
+                    binIndex++;
                 }
                 cboBackCoverInputBin.SelectedIndex = defaultIndex;
             }

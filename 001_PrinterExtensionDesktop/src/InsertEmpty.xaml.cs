@@ -147,21 +147,20 @@ namespace PrinterExtensionDesktop
 
       try
       {
-        List<XElement> xlF = xlOptions.Find(node => node.Attribute("name").Value
+        List<XElement> xlMediaTypes = xlOptions.Find(node => node.Attribute("name").Value
             == owner.getQName("MediaType", owner.mti)).Elements(owner.psf + "Option").ToList();
-        foreach (XElement feature in xlF)
+        foreach (XElement xOption in xlMediaTypes)
         {
-          XElement xFeature = feature;
           if (bFillCombos)
           {
-            XElement Display = xFeature.Element(owner.psf + "Property");
+            XElement Display = xOption.Element(owner.psf + "Property");
             if (Display != null)
-              cboInsertEmptyMediaType.Items.Add(new DesktopPrintPreference.customComboItem(xFeature.Attribute("name").Value, Display.Value));
+              cboInsertEmptyMediaType.Items.Add(new DesktopPrintPreference.customComboItem(xOption.Attribute("name").Value, Display.Value));
           }// if
 
           // j counts only the options added to the combo, so it lines up with the combo's items.
-          if (xFeature.Element(owner.psf + "Property") == null) continue;
-          if (InsertsMediaType == xFeature.Attribute("name").Value)
+          if (xOption.Element(owner.psf + "Property") == null) continue;
+          if (InsertsMediaType == xOption.Attribute("name").Value)
             cboInsertEmptyMediaType.SelectedIndex = j;
           j++;
         }// foreach
@@ -175,26 +174,25 @@ namespace PrinterExtensionDesktop
         cboInsertEmptyMediaType.Visibility = System.Windows.Visibility.Collapsed;
       }
 
-      List<XElement> tmpOptions = xlOptions.Find(node => node.Attribute("name").Value
+      List<XElement> xlInputBins = xlOptions.Find(node => node.Attribute("name").Value
               == owner.getQName("InputBin", owner.mti))?.Elements(owner.psf + "Option").ToList() ?? new List<XElement>();
       int idxAutoSelect = 1;
 
-      PrintSchemaFeatureHelper scaOption = owner.PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "JobInputBin");
-      String selName = owner.getQName(scaOption.SelectedOption.Name, scaOption.SelectedOption.XmlNamespace);
+      PrintSchemaFeatureHelper inputBinFeature = owner.PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "JobInputBin");
+      String selName = owner.getQName(inputBinFeature.SelectedOption.Name, inputBinFeature.SelectedOption.XmlNamespace);
       int i = 0;
 
       cboInsertEmptyInputBin.Items.Clear();
-      foreach (XElement feature in tmpOptions)
+      foreach (XElement xOption in xlInputBins)
       {
-        XElement xFeature = feature;
         if (bFillCombos)
         {
           ComboBoxItem cbItem = new ComboBoxItem();
           // The i index walks the capability options and the helper's Options together, so both
           // lists must list the input bins in the same order.
-          PrintSchemaConstrainedSetting eConstrained = scaOption.Options[i].Constrained;
-          cbItem.Tag = xFeature.Attribute("name").Value; //psk:AutoSelect
-          XElement Display = xFeature.Element(owner.psf + "Property");
+          PrintSchemaConstrainedSetting eConstrained = inputBinFeature.Options[i].Constrained;
+          cbItem.Tag = xOption.Attribute("name").Value; //psk:AutoSelect
+          XElement Display = xOption.Element(owner.psf + "Property");
           if (Display != null)
             cbItem.Content = Display.Value;
           // Device-constrained bins and AutoSelect are hidden and disabled. They stay in the list
@@ -213,7 +211,7 @@ namespace PrinterExtensionDesktop
             // Because Count is read after the add, the default points at the next bin added after
             // AutoSelect, so the first real bin is preselected. A saved bin, matched before or
             // after AutoSelect, overrides it.
-            if (!tmpOptions.Take(i).Any(option => option.Attribute("name").Value == InsertsInputBin))
+            if (!xlInputBins.Take(i).Any(option => option.Attribute("name").Value == InsertsInputBin))
               idxAutoSelect = cboInsertEmptyInputBin.Items.Count;
             i++;
             continue;
@@ -230,7 +228,7 @@ namespace PrinterExtensionDesktop
 
         // When the saved bin matches, i is its position in the combo, because every option is
         // added, including hidden ones.
-        if (xFeature.Attribute("name").Value == InsertsInputBin)
+        if (xOption.Attribute("name").Value == InsertsInputBin)
           idxAutoSelect = i;
 
         i++;
@@ -413,10 +411,10 @@ namespace PrinterExtensionDesktop
         btnInsertEmptyOK.Content = GPDStrings.LoadString(true, "IDS_OK");
         btnInsertEmptyCancel.Content = GPDStrings.LoadString(true, "IDS_CANCEL");
 
-        PrintSchemaFeatureHelper pshF = owner.PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "DocumentBlankSheetException1");
+        PrintSchemaFeatureHelper exceptionFeature = owner.PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "DocumentBlankSheetException1");
         // A driver without the blank-sheet feature leaves OK disabled, so only Cancel can close
         // the dialog.
-        if (pshF == null)
+        if (exceptionFeature == null)
         {
           btnInsertEmptyOK.IsEnabled = false;
           return;

@@ -173,11 +173,11 @@ namespace PrinterExtensionDesktop
 			int valueIndex = 1; index = 0;
 
 			// Find the input bins in the Job.
-			var fr = owner.PrintSchemaHelperSource.Features.Find(new Predicate<PrintSchemaFeatureHelper>((node) =>
+			var inputBinFeature = owner.PrintSchemaHelperSource.Features.Find(new Predicate<PrintSchemaFeatureHelper>((node) =>
 				(node.FeatureName == "JobInputBin")));
 			// The QName of the job's current input bin is built here but not read later in this
 			// method.
-			String sJIB = owner.getQName(fr.SelectedOption.Name, fr.SelectedOption.XmlNamespace);
+			String sJIB = owner.getQName(inputBinFeature.SelectedOption.Name, inputBinFeature.SelectedOption.XmlNamespace);
 
 			cboInsertPrintInputBin.Items.Clear();
 			foreach (var xInputBin in xlInputBins)
@@ -185,9 +185,9 @@ namespace PrinterExtensionDesktop
 				if (bFillCombos)
 				{
 					ComboBoxItem item = new ComboBoxItem();
-					// fr.Options is read at the same index as the capability bins, so both lists
-					// must share order and length or the lookup goes out of range.
-					PrintSchemaConstrainedSetting cs = fr.Options[index].Constrained;
+					// inputBinFeature.Options is read at the same index as the capability bins, so both
+					// lists must share order and length or the lookup goes out of range.
+					PrintSchemaConstrainedSetting cs = inputBinFeature.Options[index].Constrained;
 					item.Tag = xInputBin.Attribute("name").Value;
 					var xDisplayName = xInputBin.Element(owner.psf + "Property");
 					if (xDisplayName != null) item.Content = xDisplayName.Value;
@@ -388,11 +388,11 @@ namespace PrinterExtensionDesktop
 				btnInsertPrintOK.Content = GPDStrings.LoadString(true, "IDS_OK");
 				btnInsertPrintCancel.Content = GPDStrings.LoadString(true, "IDS_CANCEL");
 
-				PrintSchemaFeatureHelper fr = owner.PrintSchemaHelperSource.Features.Find(new Predicate<PrintSchemaFeatureHelper>((node) =>
+				PrintSchemaFeatureHelper exceptionFeature = owner.PrintSchemaHelperSource.Features.Find(new Predicate<PrintSchemaFeatureHelper>((node) =>
 					(node.FeatureName == "DocumentMediaException1")));
 				// If the helper has no DocumentMediaException1 feature, OK stays disabled, so the
 				// dialog can only be cancelled.
-				if (fr == null)
+				if (exceptionFeature == null)
 				{
 					btnInsertPrintOK.IsEnabled = false;
 				}
