@@ -93,20 +93,20 @@ namespace PrinterExtensionDesktop {
                 // These three capability features, and a name attribute on every Feature, are
                 // required. The FirstOrDefault results are dereferenced directly, so a
                 // capabilities document without them throws here.
-                XElement x = xlCaps.Elements(psf + "Feature").
+                XElement pageMediaSize = xlCaps.Elements(psf + "Feature").
                     FirstOrDefault(
                         node => node.Attribute("name").Value == getQName("PageMediaSize", psk));
-                xlPageMediaSizeOptions = x.Elements(psf + "Option").ToList();
+                xlPageMediaSizeOptions = pageMediaSize.Elements(psf + "Option").ToList();
 
-                XElement y = xlCaps.Elements(psf + "Feature").
+                XElement jobInputBin = xlCaps.Elements(psf + "Feature").
                     FirstOrDefault(
                         node => node.Attribute("name").Value == getQName("JobInputBin", psk));
-                xlJobInputBinOptions = y.Elements(psf + "Option").ToList(); ;
+                xlJobInputBinOptions = jobInputBin.Elements(psf + "Option").ToList();
 
-                XElement elem = xlCaps.Elements(psf + "Feature").
+                XElement pageMediaType = xlCaps.Elements(psf + "Feature").
                     FirstOrDefault(
                         node => node.Attribute("name").Value == getQName("PageMediaType", psk));
-                xlPageMediaTypeOptions = elem.Elements(psf + "Option").ToList();
+                xlPageMediaTypeOptions = pageMediaType.Elements(psf + "Option").ToList();
             }
 
             // This must run before the first GPDStrings.LoadString call below.
@@ -116,17 +116,17 @@ namespace PrinterExtensionDesktop {
                               select c;
 
             var featureArray = featureList as XElement[] ?? featureList.ToArray();
-            var listArrays = new string[featureArray.Count()];
+            var featureNames = new string[featureArray.Count()];
             var index = 0;
             foreach (var el in featureArray) {
                 if (el.Attribute("name") != null) {
-                    var pos = el.Attribute("name").Value;
+                    var qualifiedName = el.Attribute("name").Value;
                     // This keeps the text after the first colon. "psk:PageMediaSize" becomes
                     // "PageMediaSize". A name with no colon is kept whole, because IndexOf returns
                     // -1 and the substring starts at 0. Unnamed features leave null slots at the
-                    // end of listArrays.
-                    var subpos = pos.Substring(pos.IndexOf(":", StringComparison.Ordinal) + 1);
-                    listArrays[index] = subpos;
+                    // end of featureNames.
+                    var featureName = qualifiedName.Substring(qualifiedName.IndexOf(":", StringComparison.Ordinal) + 1);
+                    featureNames[index] = featureName;
                     index++;
                 }
             }
@@ -138,14 +138,14 @@ namespace PrinterExtensionDesktop {
             // against bare names such as "JobPageOrder".
             PrintSchemaHelperSource =
                         new PrintSchemaHelper(displayedPrintTicket,
-                                              listArrays);
+                                              featureNames);
 
             IPrinterPropertyBag ppb = PrinterQueue.GetProperties();
-            p = PrinterQueue.Name;
-            p = p.Replace(@"\", "_");
-            p = p.Replace(@"/", "_");
-            p = p.Replace(@",", "_");
-            p = p.Replace(@":", "_");
+            queueFileName = PrinterQueue.Name;
+            queueFileName = queueFileName.Replace(@"\", "_");
+            queueFileName = queueFileName.Replace(@"/", "_");
+            queueFileName = queueFileName.Replace(@",", "_");
+            queueFileName = queueFileName.Replace(@":", "_");
             try {
                 // For example, a DriverVersion of 1.2 gives ".1.2.xml". A missing property gives
                 // ".xml".
@@ -239,12 +239,11 @@ namespace PrinterExtensionDesktop {
                 cboPageMediaSize.Tag = GPDStrings.LoadString(false, "IDS_PAGE_SIZE_COL_HK");
                 cboPageMediaSize.Items.Clear();
                 foreach (XElement node in xlPageMediaSizeOptions) {
-                    var xenode = node;
                     var c = new ComboBoxItem();
                     // count only advances for non-custom nodes. Options[count] lines up with the
                     // capability node only if Options leaves out CustomMediaSize or lists it after
                     // every other size.
-                    if (xenode.Attribute("name").Value != getQName("CustomMediaSize", psk)) {
+                    if (node.Attribute("name").Value != getQName("CustomMediaSize", psk)) {
                         c.Tag = featureHelper.Options[count].Name;
                         var opt = "";
                         try {
@@ -270,7 +269,7 @@ namespace PrinterExtensionDesktop {
                             // Each size option must carry a DisplayName property; otherwise
                             // FirstOrDefault yields null and this throws.
                             c.Content =
-                                    xenode.Elements(psf + "Property").
+                                    node.Elements(psf + "Property").
                                         FirstOrDefault(
                                             node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                         Value;
@@ -279,7 +278,7 @@ namespace PrinterExtensionDesktop {
                         c.IsEnabled = true;
                         cboPageMediaSize.Items.Add(c);
                         // If no node matches, intFind stays 0 and the first size is selected.
-                        if (xenode.Attribute("name").Value == strSelected) intFind = cboPageMediaSize.Items.Count - 1;
+                        if (node.Attribute("name").Value == strSelected) intFind = cboPageMediaSize.Items.Count - 1;
                         count++;
                     }
                 }
@@ -307,8 +306,7 @@ namespace PrinterExtensionDesktop {
                 }
 
                 foreach (XElement node in xlPageMediaSizeOptions) {
-                    var xenode = node;
-                    if (xenode.Attribute("name").Value != getQName("CustomMediaSize", psk)) {
+                    if (node.Attribute("name").Value != getQName("CustomMediaSize", psk)) {
                         var c = new ComboBoxItem();
                         c.Tag = featureHelper.Options[count].Name;
                         var opt = "";
@@ -327,7 +325,7 @@ namespace PrinterExtensionDesktop {
                                 c.Content = GPDStrings.LoadString(false, opt);
                         } else {
                             c.Content =
-                                    xenode.Elements(psf + "Property").
+                                    node.Elements(psf + "Property").
                                         FirstOrDefault(
                                             node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                         Value;
@@ -335,7 +333,7 @@ namespace PrinterExtensionDesktop {
                         c.Foreground = Brushes.Black;
                         c.IsEnabled = true;
                         cboSCPageMediaSize.Items.Add(c);
-                        if (xenode.Attribute("name").Value == strSelected) intFind = cboSCPageMediaSize.Items.Count - 1;
+                        if (node.Attribute("name").Value == strSelected) intFind = cboSCPageMediaSize.Items.Count - 1;
                         count++;
                     }
                 }
@@ -358,18 +356,17 @@ namespace PrinterExtensionDesktop {
                 cboPageMediaType.Tag = GPDStrings.LoadString(false, "IDS_PAPER_TYPE_COL_HK");
                 cboPageMediaType.Items.Clear();
                 foreach (XElement node in xlPageMediaTypeOptions) {
-                    var xenode = node;
                     var c = new ComboBoxItem();
                     c.Tag = featureHelper.Options[count].Name;
                     c.Content =
-                            xenode.Elements(psf + "Property").
+                            node.Elements(psf + "Property").
                                 FirstOrDefault(
                                     node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                 Value;
                     c.Foreground = Brushes.Black;
                     c.IsEnabled = true;
                     cboPageMediaType.Items.Add(c);
-                    if (xenode.Attribute("name").Value == strSelected) intFind = cboPageMediaType.Items.Count - 1;
+                    if (node.Attribute("name").Value == strSelected) intFind = cboPageMediaType.Items.Count - 1;
                     count++;
                 }
                 cboPageMediaType.SelectedIndex = intFind;
@@ -392,18 +389,17 @@ namespace PrinterExtensionDesktop {
                                  featureHelper.SelectedOption.XmlNamespace);
                 cboSCPageMediaType.Items.Clear();
                 foreach (XElement node in xlPageMediaTypeOptions) {
-                    var xenode = node;
                     var c = new ComboBoxItem();
                     c.Tag = featureHelper.Options[count].Name;
                     c.Content =
-                            xenode.Elements(psf + "Property").
+                            node.Elements(psf + "Property").
                                 FirstOrDefault(
                                     node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                 Value;
                     c.Foreground = Brushes.Black;
                     c.IsEnabled = true;
                     cboSCPageMediaType.Items.Add(c);
-                    if (xenode.Attribute("name").Value == strSelected) intFind = cboSCPageMediaType.Items.Count - 1;
+                    if (node.Attribute("name").Value == strSelected) intFind = cboSCPageMediaType.Items.Count - 1;
                     count++;
                 }
                 cboSCPageMediaType.SelectedIndex = intFind;
@@ -428,12 +424,11 @@ namespace PrinterExtensionDesktop {
                 cboDocumentInputBin.Tag = GPDStrings.LoadString(false, "IDS_PAPER_SOURCE_COL_HK");
                 cboDocumentInputBin.Items.Clear();
                 foreach (XElement node in xlJobInputBinOptions) {
-                    var xenode = node;
                     var c = new ComboBoxItem();
                     opt = featureHelper.Options[count].Constrained;
                     c.Tag = featureHelper.Options[count].Name;
                     c.Content =
-                           xenode.Elements(psf + "Property").
+                           node.Elements(psf + "Property").
                                FirstOrDefault(
                                    node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                Value;
@@ -463,7 +458,7 @@ namespace PrinterExtensionDesktop {
                         c.Visibility = Visibility.Collapsed;
                     }
                     cboDocumentInputBin.Items.Add(c);
-                    if (xenode.Attribute("name").Value == strSelected) intFind = cboDocumentInputBin.Items.Count - 1;
+                    if (node.Attribute("name").Value == strSelected) intFind = cboDocumentInputBin.Items.Count - 1;
                     count++;
                 }
                 cboDocumentInputBin.SelectedIndex = intFind;
@@ -482,13 +477,12 @@ namespace PrinterExtensionDesktop {
                                  featureHelper.SelectedOption.XmlNamespace);
                 cboSCDocumentInputBin.Items.Clear();
                 foreach (XElement node in xlJobInputBinOptions) {
-                    var xenode = node;
                     var c = new ComboBoxItem();
                     opt = featureHelper.Options[count].Constrained;
                     c.Tag = featureHelper.Options[count].Name;
 
                     c.Content =
-                           xenode.Elements(psf + "Property").
+                           node.Elements(psf + "Property").
                                FirstOrDefault(
                                    node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                Value;
@@ -509,7 +503,7 @@ namespace PrinterExtensionDesktop {
                         c.Visibility = Visibility.Collapsed;
                     }
                     cboSCDocumentInputBin.Items.Add(c);
-                    if (xenode.Attribute("name").Value == strSelected) intFind = cboSCDocumentInputBin.Items.Count - 1;
+                    if (node.Attribute("name").Value == strSelected) intFind = cboSCDocumentInputBin.Items.Count - 1;
                     count++;
                 }
                 cboSCDocumentInputBin.SelectedIndex = intFind;
@@ -730,7 +724,7 @@ namespace PrinterExtensionDesktop {
                 // says Collated, and it is then locked.
                 if (edCopies.Text == "1") {
                     string copy = GetDeviceCollationDetails();
-                    if (copy == "Installed" || featureHelper.SelectedOption.Name.ToString() == "Collated")
+                    if (copy == "Installed" || featureHelper.SelectedOption.Name == "Collated")
                         chkCollate.IsChecked = true;
                     else chkCollate.IsChecked = false;
                     chkCollate.IsEnabled = false;
@@ -762,7 +756,7 @@ namespace PrinterExtensionDesktop {
                                  featureHelper.SelectedOption.XmlNamespace);
 
                 cboStapling.Items.Clear();
-                var Xeror = new Dictionary<string, string>
+                var StapleTypes = new Dictionary<string, string>
                 {
                     {"Config:PC_StapleTopLeft",""},
                     {"Config:PC_StapleDualLeft",""},
@@ -782,9 +776,9 @@ namespace PrinterExtensionDesktop {
                 // Only this version filters finishing options by what the device reports. Other
                 // versions filter only by constraint.
                 if (PCVersion == PCVERSION05) {
-                    for (int i = 0; i < Xeror.Count; i++) {
+                    for (int i = 0; i < StapleTypes.Count; i++) {
                         try {
-                            Xeror[Xeror.ElementAt(i).Key] = ppb.GetString(Xeror.ElementAt(i).Key);
+                            StapleTypes[StapleTypes.ElementAt(i).Key] = ppb.GetString(StapleTypes.ElementAt(i).Key);
                         } catch {
                             break;
                         }
@@ -793,23 +787,22 @@ namespace PrinterExtensionDesktop {
                     // A combined staple option is offered only when the device reports both of its
                     // placements. For example, Staple1Left together with Staple1Right adds
                     // "Staple1" as a value, which enables the option of that name.
-                    if ((Xeror.ContainsValue("Staple1Left") && Xeror.ContainsValue("Staple1Right"))) {
-                        Xeror["Config:StapletypeOneStaple"] = "Staple1";
+                    if ((StapleTypes.ContainsValue("Staple1Left") && StapleTypes.ContainsValue("Staple1Right"))) {
+                        StapleTypes["Config:StapletypeOneStaple"] = "Staple1";
                     }
-                    if ((Xeror.ContainsValue("Staple2Left") && Xeror.ContainsValue("Staple2Top"))) {
-                        Xeror["Config:StapletypeTwoStaple"] = "Staple2TopOrLeft";
+                    if ((StapleTypes.ContainsValue("Staple2Left") && StapleTypes.ContainsValue("Staple2Top"))) {
+                        StapleTypes["Config:StapletypeTwoStaple"] = "Staple2TopOrLeft";
                     }
-                    if ((Xeror.ContainsValue("Staple3Left") && Xeror.ContainsValue("Staple3Top"))) {
-                        Xeror["Config:StapletypeThreeStaple"] = "Staple3TopOrLeft";
+                    if ((StapleTypes.ContainsValue("Staple3Left") && StapleTypes.ContainsValue("Staple3Top"))) {
+                        StapleTypes["Config:StapletypeThreeStaple"] = "Staple3TopOrLeft";
                     }
 
                     foreach (XElement node in xlstaple) {
-                        var xenode = node;
                         var c = new ComboBoxItem();
                         opt = featureHelper.Options[count].Constrained;
                         c.Tag = featureHelper.Options[count].Name;
                         c.Content =
-                                xenode.Elements(psf + "Property").
+                                node.Elements(psf + "Property").
                                     FirstOrDefault(
                                         node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                     Value;
@@ -819,7 +812,7 @@ namespace PrinterExtensionDesktop {
                             // fold-and-stitch option while PC_StapleFoldAndStich reads
                             // "Installed". The key spelling here must stay identical to the
                             // dictionary key.
-                            if (featureHelper.Options[count].Name == "StapleOff" || Xeror.ContainsValue(featureHelper.Options[count].Name) || (featureHelper.Options[count].Name.Contains("FoldAndStitch") && Xeror["Config:PC_StapleFoldAndStich"] == "Installed")) {
+                            if (featureHelper.Options[count].Name == "StapleOff" || StapleTypes.ContainsValue(featureHelper.Options[count].Name) || (featureHelper.Options[count].Name.Contains("FoldAndStitch") && StapleTypes["Config:PC_StapleFoldAndStich"] == "Installed")) {
                                 c.Foreground = Brushes.Black;
                                 c.IsEnabled = true;
                             } else {
@@ -833,18 +826,17 @@ namespace PrinterExtensionDesktop {
                             c.Visibility = Visibility.Collapsed;
                         }
                         cboStapling.Items.Add(c);
-                        if (xenode.Attribute("name").Value == strSelected) intFind = cboStapling.Items.Count - 1;
+                        if (node.Attribute("name").Value == strSelected) intFind = cboStapling.Items.Count - 1;
                         count++;
                     }
 
                 } else {
                     foreach (XElement node in xlstaple) {
-                        var xenode = node;
                         var c = new ComboBoxItem();
                         opt = featureHelper.Options[count].Constrained;
                         c.Tag = featureHelper.Options[count].Name;
                         c.Content =
-                                xenode.Elements(psf + "Property").
+                                node.Elements(psf + "Property").
                                     FirstOrDefault(
                                         node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                     Value;
@@ -857,7 +849,7 @@ namespace PrinterExtensionDesktop {
                             c.Visibility = Visibility.Collapsed;
                         }
                         cboStapling.Items.Add(c);
-                        if (xenode.Attribute("name").Value == strSelected) intFind = cboStapling.Items.Count - 1;
+                        if (node.Attribute("name").Value == strSelected) intFind = cboStapling.Items.Count - 1;
                         count++;
                     }
                 }
@@ -900,7 +892,7 @@ namespace PrinterExtensionDesktop {
                     {"Config:PunchType2HolePunch",""},
                     {"Config:PunchType3HolePunch","" }
                 };
-                    var PunchTypes1 = new Dictionary<string, string>
+                    var FourHolePunchTypes = new Dictionary<string, string>
                 {
                     {"Config:PC_FourHolePunchLeft",""},
                     {"Config:PC_FourHolePunchRight",""},
@@ -925,10 +917,10 @@ namespace PrinterExtensionDesktop {
 
                     try {
                         TrayArea = ppb.GetString("Config:PC_PunchRegion");
-                        for (int i = 0; i < PunchTypes1.Count; i++) {
+                        for (int i = 0; i < FourHolePunchTypes.Count; i++) {
                             try {
-                                PunchTypes1[PunchTypes1.ElementAt(i).Key] = ppb.GetString(PunchTypes1.ElementAt(i).Key);
-                                PunchTypes1[PunchTypes1.ElementAt(i).Key] += TrayArea;
+                                FourHolePunchTypes[FourHolePunchTypes.ElementAt(i).Key] = ppb.GetString(FourHolePunchTypes.ElementAt(i).Key);
+                                FourHolePunchTypes[FourHolePunchTypes.ElementAt(i).Key] += TrayArea;
                             } catch {
                                 break;
                             }
@@ -945,23 +937,22 @@ namespace PrinterExtensionDesktop {
                     }
                     // The combined four-hole value also carries the region suffix, so it only
                     // matches options named with that same suffix.
-                    if ((PunchTypes1.ContainsValue("Punch4Left" + TrayArea) && (PunchTypes1.ContainsValue("Punch4Top" + TrayArea)))) {
-                        PunchTypes1["Config:PunchType4HolePunch"] = "Punch4LeftOrTop";
-                        PunchTypes1["Config:PunchType4HolePunch"] += TrayArea;
+                    if ((FourHolePunchTypes.ContainsValue("Punch4Left" + TrayArea) && (FourHolePunchTypes.ContainsValue("Punch4Top" + TrayArea)))) {
+                        FourHolePunchTypes["Config:PunchType4HolePunch"] = "Punch4LeftOrTop";
+                        FourHolePunchTypes["Config:PunchType4HolePunch"] += TrayArea;
                     }
 
                     foreach (XElement node in xlpunch) {
-                        var xenode = node;
                         var c = new ComboBoxItem();
                         opt = featureHelper.Options[count].Constrained;
                         c.Tag = featureHelper.Options[count].Name;
                         c.Content =
-                                xenode.Elements(psf + "Property").
+                                node.Elements(psf + "Property").
                                     FirstOrDefault(
                                         node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                     Value;
                         if (opt != PrintSchemaConstrainedSetting.Device) {
-                            if (featureHelper.Options[count].Name == "PunchOff" || PunchTypes.ContainsValue(featureHelper.Options[count].Name) || PunchTypes1.ContainsValue(featureHelper.Options[count].Name)) {
+                            if (featureHelper.Options[count].Name == "PunchOff" || PunchTypes.ContainsValue(featureHelper.Options[count].Name) || FourHolePunchTypes.ContainsValue(featureHelper.Options[count].Name)) {
                                 c.Foreground = Brushes.Black;
                                 c.IsEnabled = true;
                             } else {
@@ -975,17 +966,16 @@ namespace PrinterExtensionDesktop {
                             c.Visibility = Visibility.Collapsed;
                         }
                         cboHolePunch.Items.Add(c);
-                        if (xenode.Attribute("name").Value == strSelected) intFind = cboHolePunch.Items.Count - 1;
+                        if (node.Attribute("name").Value == strSelected) intFind = cboHolePunch.Items.Count - 1;
                         count++;
                     }
                 } else {
                     foreach (XElement node in xlpunch) {
-                        var xenode = node;
                         var c = new ComboBoxItem();
                         opt = featureHelper.Options[count].Constrained;
                         c.Tag = featureHelper.Options[count].Name;
                         c.Content =
-                                xenode.Elements(psf + "Property").
+                                node.Elements(psf + "Property").
                                     FirstOrDefault(
                                         node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                     Value;
@@ -998,7 +988,7 @@ namespace PrinterExtensionDesktop {
                             c.Visibility = Visibility.Collapsed;
                         }
                         cboHolePunch.Items.Add(c);
-                        if (xenode.Attribute("name").Value == strSelected) intFind = cboHolePunch.Items.Count - 1;
+                        if (node.Attribute("name").Value == strSelected) intFind = cboHolePunch.Items.Count - 1;
                         count++;
                     }
                 }
@@ -1046,12 +1036,11 @@ namespace PrinterExtensionDesktop {
                         }
                     }
                     foreach (XElement node in xlfolder) {
-                        var xenode = node;
                         var c = new ComboBoxItem();
                         opt = featureHelper.Options[count].Constrained;
                         c.Tag = featureHelper.Options[count].Name;
                         c.Content =
-                                xenode.Elements(psf + "Property").
+                                node.Elements(psf + "Property").
                                     FirstOrDefault(
                                         node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                     Value;
@@ -1074,17 +1063,16 @@ namespace PrinterExtensionDesktop {
                             c.Visibility = Visibility.Collapsed;
                         }
                         cboFolder.Items.Add(c);
-                        if (xenode.Attribute("name").Value == strSelected) intFind = cboFolder.Items.Count - 1;
+                        if (node.Attribute("name").Value == strSelected) intFind = cboFolder.Items.Count - 1;
                         count++;
                     }
                 } else if (ispcenabled) {
                     foreach (XElement node in xlfolder) {
-                        var xenode = node;
                         var c = new ComboBoxItem();
                         opt = featureHelper.Options[count].Constrained;
                         c.Tag = featureHelper.Options[count].Name;
                         c.Content =
-                                xenode.Elements(psf + "Property").
+                                node.Elements(psf + "Property").
                                     FirstOrDefault(
                                         node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                     Value;
@@ -1100,17 +1088,16 @@ namespace PrinterExtensionDesktop {
                             c.Visibility = Visibility.Collapsed;
                         }
                         cboFolder.Items.Add(c);
-                        if (xenode.Attribute("name").Value == strSelected) intFind = cboFolder.Items.Count - 1;
+                        if (node.Attribute("name").Value == strSelected) intFind = cboFolder.Items.Count - 1;
                         count++;
                     }
                 } else {
                     foreach (XElement node in xlfolder) {
-                        var xenode = node;
                         var c = new ComboBoxItem();
                         opt = featureHelper.Options[count].Constrained;
                         c.Tag = featureHelper.Options[count].Name;
                         c.Content =
-                                xenode.Elements(psf + "Property").
+                                node.Elements(psf + "Property").
                                     FirstOrDefault(
                                         node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                     Value;
@@ -1123,7 +1110,7 @@ namespace PrinterExtensionDesktop {
                             c.Visibility = Visibility.Collapsed;
                         }
                         cboFolder.Items.Add(c);
-                        if (xenode.Attribute("name").Value == strSelected) intFind = cboFolder.Items.Count - 1;
+                        if (node.Attribute("name").Value == strSelected) intFind = cboFolder.Items.Count - 1;
                         count++;
                     }
                 }
@@ -1148,8 +1135,7 @@ namespace PrinterExtensionDesktop {
                        PrintSchemaHelperSource.Features.Find(node => node.FeatureName == "DocumentPCMaxSheetsPerSet");
             if (featureHelper != null && ispcenabled) {
                 // Underscores are removed, so an option named _25 shows as 25.
-                var edit = featureHelper.SelectedOption.Name.Replace("_", "").ToString();
-                edMaxSheetPerSet.Text = edit;
+                edMaxSheetPerSet.Text = featureHelper.SelectedOption.Name.Replace("_", "");
             } else {
                 lblMaxSheetPerset.Visibility = edMaxSheetPerSet.Visibility = lblPersetRange.Visibility = Visibility.Collapsed;
             }
@@ -1208,13 +1194,12 @@ namespace PrinterExtensionDesktop {
                     }
 
                     foreach (XElement node in xloutbin) {
-                        var xenode = node;
                         var isBookletOption = true;
                         var c = new ComboBoxItem();
                         opt = featureHelper.Options[count].Constrained;
                         c.Tag = featureHelper.Options[count].Name;
                         c.Content =
-                                xenode.Elements(psf + "Property").
+                                node.Elements(psf + "Property").
                                     FirstOrDefault(
                                         node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                     Value;
@@ -1241,17 +1226,16 @@ namespace PrinterExtensionDesktop {
                             c.Visibility = Visibility.Collapsed;
                         }
                         cboOutputBin.Items.Add(c);
-                        if (xenode.Attribute("name").Value == strSelected) intFind = cboOutputBin.Items.Count - 1;
+                        if (node.Attribute("name").Value == strSelected) intFind = cboOutputBin.Items.Count - 1;
                         count++;
                     }
                 } else {
                     foreach (XElement node in xloutbin) {
-                        var xenode = node;
                         var c = new ComboBoxItem();
                         opt = featureHelper.Options[count].Constrained;
                         c.Tag = featureHelper.Options[count].Name;
                         c.Content =
-                                xenode.Elements(psf + "Property").
+                                node.Elements(psf + "Property").
                                     FirstOrDefault(
                                         node1 => node1.Attribute("name").Value == getQName("DisplayName", psk)).
                                     Value;
@@ -1264,7 +1248,7 @@ namespace PrinterExtensionDesktop {
                             c.Visibility = Visibility.Collapsed;
                         }
                         cboOutputBin.Items.Add(c);
-                        if (xenode.Attribute("name").Value == strSelected) intFind = cboOutputBin.Items.Count - 1;
+                        if (node.Attribute("name").Value == strSelected) intFind = cboOutputBin.Items.Count - 1;
                         count++;
                     }
                 }

@@ -51,7 +51,7 @@ namespace PrinterExtensionDesktop {
         private XElement xlShortcuts;
 
         // The queue name made file-safe, and the suffix of the printing shortcuts file.
-        private string p;
+        private string queueFileName;
         private string settingsSuffix;
         private StringBuilder passwordVault;
         private string defaultLocaleName;
@@ -244,7 +244,7 @@ namespace PrinterExtensionDesktop {
         private string SettingsFile {
             get {
                 return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                                    "PrinterExtensionDesktop", p + settingsSuffix);
+                                    "PrinterExtensionDesktop", queueFileName + settingsSuffix);
             }
         }
 
