@@ -87,8 +87,7 @@ namespace PrinterExtensionDesktop
                 hp_copyright = GPDStrings.LoadString(false, hp_copyright);
             }
             txtCopyright1.Text = sAboutCopy;
-            string txtCopyright2Text = "(MT46.DLL © Copyright " + copyYears + " Monotype Imaging Inc.)";
-            txtCopyright2.Text = txtCopyright2Text;
+            txtCopyright2.Text = "(MT46.DLL © Copyright " + copyYears + " Monotype Imaging Inc.)";
             txtCopyright3.Text = hp_copyright;
         }
 

@@ -544,7 +544,7 @@ namespace PrinterExtensionDesktop
                     (panel.Children[0] as TextBlock).Text = GPDStrings.LoadString(false, "IDS_EDGE_CONTROL"); 
                     if (cboEdgeControl != null)
                         if (cboEdgeControl.SelectedItem != null)
-                            (panel.Children[1] as TextBlock).Text = ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboEdgeControl.SelectedItem).DisplayName;
+                            (panel.Children[1] as TextBlock).Text = ((IPrintSchemaOption)cboEdgeControl.SelectedItem).DisplayName;
                 }
             }
             // The list selection is put back to the saved index so that editing the row leaves the
@@ -571,7 +571,7 @@ namespace PrinterExtensionDesktop
                         t.Text = GPDStrings.LoadString(false, "IDS_HALFTONE");
                     TextBlock t2 = (panel.Children[1] as TextBlock);
                     if (t2 != null)
-                        t2.Text = ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboGeneralHalftone.SelectedItem).DisplayName;
+                        t2.Text = ((IPrintSchemaOption)cboGeneralHalftone.SelectedItem).DisplayName;
                 }
             }
             listGeneralSettings.SelectedIndex = oldIdx;
@@ -596,7 +596,7 @@ namespace PrinterExtensionDesktop
                         t.Text = GPDStrings.LoadString(false, "IDS_HALFTONE");
                     TextBlock t2 = (panel.Children[1] as TextBlock);
                     if (t2 != null)
-                        t2.Text = ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboTHalftone.SelectedItem).DisplayName;
+                        t2.Text = ((IPrintSchemaOption)cboTHalftone.SelectedItem).DisplayName;
                 }
             }
             listTextSettings.SelectedIndex = oldIdx;
@@ -617,7 +617,7 @@ namespace PrinterExtensionDesktop
                         t.Text = GPDStrings.LoadString(false, "IDS_NEUTRAL_GRAYS");
                     TextBlock t2 = (panel.Children[1] as TextBlock);
                     if (t2 != null)
-                        t2.Text = ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboTNeuTralGrays.SelectedItem).DisplayName;
+                        t2.Text = ((IPrintSchemaOption)cboTNeuTralGrays.SelectedItem).DisplayName;
                 }
             }
             listTextSettings.SelectedIndex = oldIdx;
@@ -638,7 +638,7 @@ namespace PrinterExtensionDesktop
                         t.Text = GPDStrings.LoadString(false, "IDS_HALFTONE");
                     TextBlock t2 = (panel.Children[1] as TextBlock);
                     if (t2 != null)
-                        t2.Text = ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboGHalftone.SelectedItem).DisplayName;
+                        t2.Text = ((IPrintSchemaOption)cboGHalftone.SelectedItem).DisplayName;
                 }
             }
             listGraphicsSettings.SelectedIndex = oldIdx;
@@ -659,7 +659,7 @@ namespace PrinterExtensionDesktop
                         t.Text = GPDStrings.LoadString(false, "IDS_NEUTRAL_GRAYS");
                     TextBlock t2 = (panel.Children[1] as TextBlock);
                     if (t2 != null)
-                        t2.Text = ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboGNeuTralGrays.SelectedItem).DisplayName;
+                        t2.Text = ((IPrintSchemaOption)cboGNeuTralGrays.SelectedItem).DisplayName;
                 }
             }
             listGraphicsSettings.SelectedIndex = oldIdx;
@@ -680,7 +680,7 @@ namespace PrinterExtensionDesktop
                         t.Text = GPDStrings.LoadString(false, "IDS_HALFTONE");
                     TextBlock t2 = (panel.Children[1] as TextBlock);
                     if (t2 != null)
-                        t2.Text = ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboPHalftone.SelectedItem).DisplayName;
+                        t2.Text = ((IPrintSchemaOption)cboPHalftone.SelectedItem).DisplayName;
                 }
             }
             listPhotographsSettings.SelectedIndex = oldIdx;
@@ -701,7 +701,7 @@ namespace PrinterExtensionDesktop
                         t.Text = GPDStrings.LoadString(false, "IDS_NEUTRAL_GRAYS");
                     TextBlock t2 = (panel.Children[1] as TextBlock);
                     if (t2 != null)
-                        t2.Text = ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboPNeuTralGrays.SelectedItem).DisplayName;
+                        t2.Text = ((IPrintSchemaOption)cboPNeuTralGrays.SelectedItem).DisplayName;
                 }
             }
             listPhotographsSettings.SelectedIndex = oldIdx;
@@ -722,7 +722,7 @@ namespace PrinterExtensionDesktop
             //Text
             if (cboTNeuTralGrays.Items.Count > 0)
             {
-                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_NEUTRAL_GRAYS"), ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboTNeuTralGrays.SelectedItem).DisplayName);
+                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_NEUTRAL_GRAYS"), ((IPrintSchemaOption)cboTNeuTralGrays.SelectedItem).DisplayName);
                 // Only the ListBoxItem is kept by the list; the ColorSettingsLBItem wrapper is not
                 // kept.
                 listTextSettings.Items.Add(item.lbi);
@@ -730,7 +730,7 @@ namespace PrinterExtensionDesktop
 
             if (cboTHalftone.Items.Count > 0)
             {
-                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_HALFTONE"), ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboTHalftone.SelectedItem).DisplayName);
+                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_HALFTONE"), ((IPrintSchemaOption)cboTHalftone.SelectedItem).DisplayName);
                 listTextSettings.Items.Add(item.lbi);
             }
 
@@ -738,38 +738,38 @@ namespace PrinterExtensionDesktop
             //Graphics
             if (cboGNeuTralGrays.Items.Count > 0)
             {
-                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_NEUTRAL_GRAYS"), ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboGNeuTralGrays.SelectedItem).DisplayName);
+                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_NEUTRAL_GRAYS"), ((IPrintSchemaOption)cboGNeuTralGrays.SelectedItem).DisplayName);
                 listGraphicsSettings.Items.Add(item.lbi);
             }
 
             if (cboGHalftone.Items.Count > 0)
             {
-                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_HALFTONE"), ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboGHalftone.SelectedItem).DisplayName);
+                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_HALFTONE"), ((IPrintSchemaOption)cboGHalftone.SelectedItem).DisplayName);
                 listGraphicsSettings.Items.Add(item.lbi);
             }
 
             //Photographs
             if (cboPNeuTralGrays.Items.Count > 0)
             {
-                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_NEUTRAL_GRAYS"), ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboPNeuTralGrays.SelectedItem).DisplayName);
+                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_NEUTRAL_GRAYS"), ((IPrintSchemaOption)cboPNeuTralGrays.SelectedItem).DisplayName);
                 listPhotographsSettings.Items.Add(item.lbi);
             }
 
             if (cboPHalftone.Items.Count > 0)
             {
-                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_HALFTONE"), ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboPHalftone.SelectedItem).DisplayName);
+                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_HALFTONE"), ((IPrintSchemaOption)cboPHalftone.SelectedItem).DisplayName);
                 listPhotographsSettings.Items.Add(item.lbi);
             }
 
             if (cboEdgeControl.Items.Count > 0)
             {
-                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_EDGE_CONTROL"), ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboEdgeControl.SelectedItem).DisplayName);
+                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_EDGE_CONTROL"), ((IPrintSchemaOption)cboEdgeControl.SelectedItem).DisplayName);
                 listGeneralSettings.Items.Add(item.lbi);
             }
 
             if (cboGeneralHalftone.Items.Count > 0)
             {
-                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_HALFTONE"), ((IPrintSchemaDisplayableElement)(IPrintSchemaOption)cboGeneralHalftone.SelectedItem).DisplayName);
+                item = new ColorSettingsLBItem(GPDStrings.LoadString(false, "IDS_HALFTONE"), ((IPrintSchemaOption)cboGeneralHalftone.SelectedItem).DisplayName);
                 listGeneralSettings.Items.Add(item.lbi);
             }
 

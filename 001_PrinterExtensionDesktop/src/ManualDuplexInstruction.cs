@@ -48,7 +48,7 @@ namespace PrinterExtensionDesktop
 		/// Fills one text block from two property-bag string entries joined together, and
 		/// optionally an image from a third entry. An empty image name means text only.
 		/// </summary>
-		private void fillInfo(string key1, string key2, string key3, string labelFeatureName, string iconFeatureName)
+		private void fillInfo(string textKey, string textPart2Key, string iconKey, string labelFeatureName, string iconFeatureName)
 		{
 			string strText = "";
 			string strTextPart2 = "";
@@ -60,8 +60,8 @@ namespace PrinterExtensionDesktop
 				// failing the dialog.
 				try
 				{
-					strText = owner.DriverPropertyBag.GetString(key1);
-					strTextPart2 = owner.DriverPropertyBag.GetString(key2);
+					strText = owner.DriverPropertyBag.GetString(textKey);
+					strTextPart2 = owner.DriverPropertyBag.GetString(textPart2Key);
 				}
 				catch
 				{
@@ -72,9 +72,9 @@ namespace PrinterExtensionDesktop
 				// The icon is read first, so a missing text key does not lose the picture.
 				try
 				{
-					strIconSource = owner.DriverPropertyBag.GetString(key3);
-					strText = owner.DriverPropertyBag.GetString(key1);
-					strTextPart2 = owner.DriverPropertyBag.GetString(key2);
+					strIconSource = owner.DriverPropertyBag.GetString(iconKey);
+					strText = owner.DriverPropertyBag.GetString(textKey);
+					strTextPart2 = owner.DriverPropertyBag.GetString(textPart2Key);
 				}
 				catch
 				{
@@ -105,32 +105,26 @@ namespace PrinterExtensionDesktop
 
 			if (iconFeatureName != "" && strIconSource != "")
 			{
-				BitmapImage bi3 = new BitmapImage();
+				BitmapImage bitmap = new BitmapImage();
 
 				object img_ctl = this.FindName(iconFeatureName);
 
 				// The icon ID becomes a relative path. Example: an ID "step1" gives
 				// "Images/step1.bmp".
 				strIconSource = "Images/" + strIconSource + ".bmp";
-				bi3.BeginInit();
-				bi3.UriSource = new Uri(strIconSource, System.UriKind.RelativeOrAbsolute);
-				bi3.EndInit();
+				bitmap.BeginInit();
+				bitmap.UriSource = new Uri(strIconSource, System.UriKind.RelativeOrAbsolute);
+				bitmap.EndInit();
 				Image imageControl = img_ctl as Image;
 				if (imageControl != null)
-					imageControl.Source = bi3;
-				Image image1 = img_ctl as Image;
-				// Each picture is fitted uniformly into a 160 by 70 box and centred.
-				if (image1 != null)
-					image1.Width = 160;
-				Image image2 = img_ctl as Image;
-				if (image2 != null) 
-					image2.Height = 70;
-				Image image3 = img_ctl as Image;
-				if (image3 != null) 
-					image3.Stretch = System.Windows.Media.Stretch.Uniform;
-				Image image4 = img_ctl as Image;
-				if (image4 != null) 
-					image4.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
+				{
+					imageControl.Source = bitmap;
+					// Each picture is fitted uniformly into a 160 by 70 box and centred.
+					imageControl.Width = 160;
+					imageControl.Height = 70;
+					imageControl.Stretch = System.Windows.Media.Stretch.Uniform;
+					imageControl.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
+				}
 
 			}
 		}
