@@ -13,7 +13,7 @@ namespace SdaMinClient
         public Tracer(string logname)
         {
             LogName = logname;
-            LogFile = Path.Combine(DirectoryFinder.AppDataDirectory, "HPSmartDeviceAgent.log");
+            LogFile = Path.Combine(DirectoryFinder.AppDataDirectory, DirectoryFinder.LogFilename);
         }
 
         // Write a line of text to file
