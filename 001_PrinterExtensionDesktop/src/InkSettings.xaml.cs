@@ -28,8 +28,6 @@ namespace PrinterExtensionDesktop
 
         private int _htmlHelpId;
 
-        private string ButtonPressed = "";
-        
         public InkSettings()
         {
             InitializeComponent();
@@ -86,10 +84,8 @@ namespace PrinterExtensionDesktop
             owner = (DesktopPrintPreference)this.Owner;
             Title = GPDStrings.LoadString(false, "IDS_INK_SETTINGS");
 
-            ButtonPressed = "";
             // The handlers are attached here rather than in the XAML. Loaded runs once per window,
             // so each handler is attached only once.
-            Closing += new System.ComponentModel.CancelEventHandler(InkSettings_Closing);
             btnInkSettingsCancel.Click += new System.Windows.RoutedEventHandler(this.btnInkSettingsCancel_Click);
             btnInkSettingsOK.Click += new System.Windows.RoutedEventHandler(this.btnInkSettingsOK_Click);
             btnInkSettingsReset.Click += new System.Windows.RoutedEventHandler(this.btnInkSettingsReset_Click);
@@ -141,21 +137,6 @@ namespace PrinterExtensionDesktop
                 // The saturation slider runs from -2 to 2 while the combo index runs from 0 to 4,
                 // hence the offset of 2. For example, index 1 puts the slider at -1.
                 sliderSaturation.Value = cboInkSaturation.SelectedIndex - 2;
-            }
-        }
-
-        private void InkSettings_Closing(object sender, System.ComponentModel.CancelEventArgs e)
-        {
-            // Only a close raised while this flag names Reset is cancelled, once. Reset itself
-            // raises none and unlocks its button when done, so OK, Cancel and the title bar
-            // close the window at once.
-            if (ButtonPressed == "btnInkSettingsReset")
-            {
-                // Cancel closing the window and return to activity on the window. This happens when the button btnInkSettingsReset is 
-                // pressed as we are generating a Close event.
-                e.Cancel = true;
-                ButtonPressed = "";
-                btnInkSettingsReset.IsEnabled = true;
             }
         }
 
