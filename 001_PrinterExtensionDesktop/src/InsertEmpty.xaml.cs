@@ -151,15 +151,12 @@ namespace PrinterExtensionDesktop
             == owner.getQName("MediaType", owner.mti)).Elements(owner.psf + "Option").ToList();
         foreach (XElement xOption in xlMediaTypes)
         {
-          if (bFillCombos)
-          {
-            XElement Display = xOption.Element(owner.psf + "Property");
-            if (Display != null)
-              cboInsertEmptyMediaType.Items.Add(new DesktopPrintPreference.customComboItem(xOption.Attribute("name").Value, Display.Value));
-          }// if
-
           // j counts only the options added to the combo, so it lines up with the combo's items.
-          if (xOption.Element(owner.psf + "Property") == null) continue;
+          XElement Display = xOption.Element(owner.psf + "Property");
+          if (Display == null) continue;
+          if (bFillCombos)
+            cboInsertEmptyMediaType.Items.Add(new DesktopPrintPreference.customComboItem(xOption.Attribute("name").Value, Display.Value));
+
           if (InsertsMediaType == xOption.Attribute("name").Value)
             cboInsertEmptyMediaType.SelectedIndex = j;
           j++;

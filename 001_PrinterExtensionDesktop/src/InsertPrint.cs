@@ -141,16 +141,13 @@ namespace PrinterExtensionDesktop
 					(node.Attribute("name").Value == owner.getQName("MediaType", owner.mti))).Elements(owner.psf + "Option").ToList();
 				foreach (var xMediaType in xlMediaTypes)
 				{
-					if (bFillCombos)
-					{
-						var xDisplayName = xMediaType.Element(owner.psf + "Property");
-						if (xDisplayName != null)
-							cboInsertPrintMediaType.Items.Add(new DesktopPrintPreference.customComboItem
-							(xMediaType.Attribute("name").Value, xDisplayName.Value));
-					}
 					// The index counts only the options added to the combo, so it matches the
 					// combo position.
-					if (xMediaType.Element(owner.psf + "Property") == null) continue;
+					var xDisplayName = xMediaType.Element(owner.psf + "Property");
+					if (xDisplayName == null) continue;
+					if (bFillCombos)
+						cboInsertPrintMediaType.Items.Add(new DesktopPrintPreference.customComboItem
+						(xMediaType.Attribute("name").Value, xDisplayName.Value));
 					if (InsertsMediaType == xMediaType.Attribute("name").Value)
 						cboInsertPrintMediaType.SelectedIndex = index;
 					index++;
