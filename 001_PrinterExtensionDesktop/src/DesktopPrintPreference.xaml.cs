@@ -752,12 +752,12 @@ namespace PrinterExtensionDesktop {
         /// <summary>The qualified option a special page feature's sub-feature selects in the ticket, or "".</summary>
         private string SubFeatureOption(string featureName, string subFeatureName) {
             XElement feature = TicketFeature(xlTicket, featureName);
-            XElement subFeature = feature?.Elements(psf + "Feature").FirstOrDefault(node => node.Attribute("name").Value == getQName(subFeatureName, mti));
+            XElement subFeature = feature == null ? null : TicketFeature(feature, subFeatureName);
             XElement option = subFeature?.Element(psf + "Option");
             return option == null ? "" : option.Attribute("name").Value;
         }
 
-        /// <summary>A driver (ns0000) feature of a ticket, or null.</summary>
+        /// <summary>A driver (ns0000) feature of a ticket, or a sub-feature of such a feature; null if none.</summary>
         private XElement TicketFeature(XElement ticket, string featureName) {
             return ticket.Elements(psf + "Feature").FirstOrDefault(node => node.Attribute("name").Value == getQName(featureName, mti));
         }
@@ -946,7 +946,7 @@ namespace PrinterExtensionDesktop {
         private void SetSubFeatureOption(XElement ticket, string featureName, string subFeatureName, string option) {
             XElement feature = TicketFeature(ticket, featureName);
             if (feature == null || option == "") return;
-            XElement subFeature = feature.Elements(psf + "Feature").FirstOrDefault(node => node.Attribute("name").Value == getQName(subFeatureName, mti));
+            XElement subFeature = TicketFeature(feature, subFeatureName);
             if (subFeature == null) {
                 subFeature = new XElement(psf + "Feature", new XAttribute("name", getQName(subFeatureName, mti)));
                 feature.Add(subFeature);
