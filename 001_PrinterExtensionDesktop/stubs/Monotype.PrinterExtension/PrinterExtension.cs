@@ -71,13 +71,10 @@ namespace Monotype.PrinterExtension.Types
         Device,
     }
 
-    public interface IPrintSchemaDisplayableElement
+    public interface IPrintSchemaOption
     {
         string DisplayName { get; }
-    }
 
-    public interface IPrintSchemaOption : IPrintSchemaDisplayableElement
-    {
         string Name { get; }
 
         string XmlNamespace { get; }
